@@ -103,8 +103,13 @@ public class CharacterTable
 /// One row of the "monster" table. Unlike characters, the stats come straight from the row.
 /// </summary>
 public class MonsterTable {
+  public enum TYPE {
+    NORMAL,
+    BOSS
+  }
+
   public int id;
-  public int type;
+  public TYPE type;
   public int level;
   string name;
   string name_e;
@@ -151,7 +156,7 @@ public class MonsterTable {
 
   void initWithRow (DataRow row) {
     id = (int)row["id"];
-    type = (int)row["type"];
+    type = (TYPE)(int)row["type"];
     level = (int)row["level"];
     name =  (string)row["name"];
     // The English name comes from the column "name_en".

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using DataSave;
 
 [RequireComponent(typeof(Animator))]
 public class PlayCharacter : MonoBehaviour

@@ -73,7 +73,7 @@ public class SceneManager : MonoBehaviour
 		GUI.DrawTexture( new Rect(0,0,Screen.width,Screen.height), blackTexture );
 	}
 
-	public void transfer(GameObject parentCanvas, string scene, string bgImagePath)
+	public void transfer(GameObject parentCanvas, string scene, string bgImagePath = null)
 	{
 		transfer(parentCanvas,scene,bgImagePath,SoundManager.Instance.getSceneBGM(scene));
 	}
