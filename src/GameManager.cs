@@ -651,7 +651,7 @@ public class GameManager : MonoBehaviour {
                 ntpData[0] = 0x0B; // LeapIndicator = 0 (no warning), VersionNum = 1, Mode = 3 (Client Mode)
                 //NTPサーバに要求を送信
 
-                udpClient.Send(ntpData, ntpData.Length, "ntp.jst.mfeed.ad.jp", 123);
+                udpClient.Send(ntpData, ntpData.Length, Environment.GetEnvironmentVariable("NTP_HOST") ?? "ntp.jst.mfeed.ad.jp", int.Parse(Environment.GetEnvironmentVariable("NTP_PORT") ?? "123"));
 
                 //エンドポイントを作成
                 IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 123);

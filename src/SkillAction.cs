@@ -209,11 +209,10 @@ public class SkillAction
                     {
                         damage = 0;
                     }
-                    // The callbacks run after the loop, so every one of them reads the damage of
-                    // the last enemy computed, not of its own target.
+                    int targetDamage = damage;
                     enemy.setEffect(skill.effect, skill.sound, (_e) =>
                     {
-                        _e.damageEffect(damage, false, () =>
+                        _e.damageEffect(targetDamage, false, () =>
                         {
                             if (!isEffected)
                             {
@@ -262,9 +261,10 @@ public class SkillAction
                     {
                         damage = 0;
                     }
+                    int targetDamage = damage;
                     enemy.setEffect(skill.effect, skill.sound, (_e) =>
                     {
-                        _e.damageEffect(damage, false, () =>
+                        _e.damageEffect(targetDamage, false, () =>
                         {
                             if (!isEffected)
                             {
@@ -832,13 +832,11 @@ public class SkillAction
                 {
                     target.setEffect(skill.effect, skill.sound, (_m) =>
                     {
-                            //ターンを終了する
-                            member.turnEnd();
                             //MPを減らす
                             member.chara.addMp(-skill.useMp);
 
-                            // This heals half of max HP as a negative damage value. turnEnd is
-                            // called both before and after this heal.
+                            // This heals half of max HP as a negative damage value; the turn ends
+                            // once, after the heal.
                             target.damageEffect(-(target.chara.maxHp / 2), false, () =>
                         {
                                 //ターンを終了する

@@ -64,6 +64,7 @@ public class SqliteDatabase
 	}
 
 	// 呼び出し側は(int)でunboxするため整数はintにそろえる
+	// (an integer outside int's range stays a long)
 	private static object toValue(object value)
 	{
 		if (value == null || value is DBNull)
@@ -71,9 +72,14 @@ public class SqliteDatabase
 			return null;
 		}
 		if (value is long || value is int || value is short || value is byte || value is sbyte
-			|| value is ushort || value is uint || value is ulong || value is bool)
+			|| value is ushort || value is uint || value is bool)
 		{
-			return Convert.ToInt32(value);
+			long number = Convert.ToInt64(value);
+			if (int.MinValue <= number && number <= int.MaxValue)
+			{
+				return (int)number;
+			}
+			return number;
 		}
 		if (value is double || value is float || value is decimal)
 		{
