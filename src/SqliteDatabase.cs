@@ -17,7 +17,6 @@ public class SqliteDatabase
 		// 無ければStreamingAssetsからコピーする
 		if (!File.Exists(path))
 		{
-			Directory.CreateDirectory(Application.persistentDataPath);
 			File.Copy(Path.Combine(Application.streamingAssetsPath, dbName), path);
 		}
 	}
@@ -58,7 +57,14 @@ public class SqliteDatabase
 		}
 		catch (Mono.Data.Sqlite.SqliteException e)
 		{
-			throw new SqliteException(e.Message);
+			// Mono puts a general line such as "SQLite error" before SQLite's own message.
+			string message = e.Message;
+			int lineEnd = message.IndexOf('\n');
+			if (lineEnd >= 0)
+			{
+				message = message.Substring(lineEnd + 1);
+			}
+			throw new SqliteException(message);
 		}
 		return table;
 	}
