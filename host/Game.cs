@@ -91,6 +91,24 @@ public class Game
 		Frame(step);
 	}
 
+	/// <summary>
+	/// Quits as the player does (OnApplicationQuit) and starts again in StartScene, on the same
+	/// folders.
+	/// </summary>
+	public void Restart()
+	{
+		Quit();
+		EngineLoop.Reset();
+		shown = null;
+		Start();
+	}
+
+	// OnApplicationQuit を送る
+	public void Quit()
+	{
+		EngineLoop.Quit();
+	}
+
 	// 1フレーム
 	public void Frame(float deltaTime)
 	{
@@ -164,10 +182,10 @@ public class Game
 		List<Control> list = new List<Control>();
 		ModalDialog top = TopDialog();
 		if (top != null) {
-			CollectControls(top.transform, list);
+			CollectControls(top.transform, list, true);
 		} else {
 			foreach (Transform root in Roots()) {
-				CollectControls(root, list);
+				CollectControls(root, list, false);
 			}
 		}
 		shown = list;
@@ -326,7 +344,8 @@ public class Game
 	{
 		Component comp = c.button != null ? (Component)c.button : c.toggle != null ? (Component)c.toggle : c.dropdown != null ? (Component)c.dropdown : c.pad;
 		if (comp == null || !comp.gameObject.activeInHierarchy) return false;
-		if (c.button != null && (!c.button.enabled || !c.button.interactable)) return false;
+		Selectable s = c.button != null ? (Selectable)c.button : c.toggle != null ? (Selectable)c.toggle : c.dropdown;
+		if (s != null && (!s.enabled || !s.interactable)) return false;
 		ModalDialog top = TopDialog();
 		return top == null || IsUnder(comp.transform, top.transform);
 	}
@@ -352,15 +371,18 @@ public class Game
 		sb.AppendLine();
 
 		List<Transform> roots = Roots();
-		List<ModalDialog> dialogs = GameManager.Instance != null ? GameManager.Instance.modalDialogList : new List<ModalDialog>();
+		GameManager gm = Manager();
+		List<ModalDialog> dialogs = gm != null ? gm.modalDialogList : new List<ModalDialog>();
 		foreach (ModalDialog d in dialogs) {
 			if (d == null) continue;
 			sb.Append("[dialog] ").AppendLine(d.titleText != null ? OneLine(d.titleText.text) : "");
 			List<string> texts = new List<string>();
 			for (int i = 0; i < d.transform.childCount; i++) {
-				CollectTexts(d.transform.GetChild(i), texts, d.titleText);
+				CollectTexts(d.transform.GetChild(i), texts, d.titleText, true, false, true);
 			}
-			foreach (string t in texts) sb.Append("  ").AppendLine(t);
+			foreach (string t in texts) {
+				foreach (string l in t.Split('\n')) sb.Append("  ").AppendLine(l);
+			}
 			SettingDialog setting = d.GetComponentInChildren<SettingDialog>();
 			if (setting != null && setting.player != null && setting.player.runtimeAnimatorController != null) {
 				sb.Append("  look: ").AppendLine(setting.player.runtimeAnimatorController.name);
@@ -370,8 +392,8 @@ public class Game
 		List<BattleMember> members = new List<BattleMember>();
 		List<BattleEnemy> enemies = new List<BattleEnemy>();
 		foreach (Transform root in roots) {
-			Collect(root, members);
-			Collect(root, enemies);
+			Collect(root, members, false);
+			Collect(root, enemies, false);
 		}
 		if (members.Count > 0) {
 			sb.AppendLine("party:");
@@ -379,11 +401,15 @@ public class Game
 				sb.Append("  ").Append(i + 1).Append(". ").AppendLine(MemberLine(members[i]));
 			}
 		}
+		BattleScene battle = UnityEngine.Object.FindObjectOfType<BattleScene>();
+		if (battle != null && battle.isBattle) {
+			sb.Append("battle: action ").AppendLine(battle.selectAction.ToString());
+		}
 		if (enemies.Count > 0) {
 			sb.AppendLine("enemies:");
 			foreach (BattleEnemy e in enemies) {
 				sb.Append("  ").Append(e.nameTxt != null ? e.nameTxt.text : e.name);
-				if (e.actSlider != null) sb.Append("  gauge ").Append(Mathf.RoundToInt(e.actSlider.value * 100)).Append("%");
+				if (e.actSlider != null) sb.Append("  gauge ").Append((int)Math.Round(e.actSlider.value * 100)).Append("%");
 				if (e.monster != null && e.monster.isDead()) sb.Append("  (defeated)");
 				if (e.battleScene != null && e.battleScene.selectEnemy == e) sb.Append("  (target)");
 				sb.AppendLine();
@@ -394,7 +420,7 @@ public class Game
 
 		List<string> background = new List<string>();
 		foreach (Transform root in roots) {
-			CollectTexts(root, background, null);
+			CollectTexts(root, background, null, false);
 		}
 		if (background.Count > 0) {
 			sb.Append("texts: ").AppendLine(string.Join(" | ", background.ToArray()));
@@ -433,9 +459,10 @@ public class Game
 		if (scene.canvas != null && !scene.canvas.activeInHierarchy) return;
 		MapManager map = scene.mapManager;
 		if (map.mapList == null || map.mapList.Count == 0) return;
-		if (GameManager.Instance == null || GameManager.Instance.NowDungeon == null || GameManager.Instance.NowDungeon.MapTokenModelList == null) return;
-		int px = GameManager.Instance.NowX();
-		int py = GameManager.Instance.NowY();
+		GameManager gm = Manager();
+		if (gm == null || gm.NowDungeon == null || gm.NowDungeon.MapTokenModelList == null) return;
+		int px = gm.NowX();
+		int py = gm.NowY();
 		const int R = 6;
 		sb.AppendLine("floor (up=LU right=RU down=RD left=LD; @ you, # wall, . floor, > down, < up, H/M/C/X crystals, B boss):");
 		for (int x = px + R; x >= px - R; x--) {
@@ -469,10 +496,16 @@ public class Game
 	// 木をたどる
 	//================================================================================
 
+	// GameManager (まだ無ければ null。Instance のログを出さない)
+	private static GameManager Manager()
+	{
+		return UnityEngine.Object.FindObjectOfType<GameManager>() != null ? GameManager.Instance : null;
+	}
+
 	// 一番上に開いているダイアログ
 	private static ModalDialog TopDialog()
 	{
-		GameManager gm = GameManager.Instance;
+		GameManager gm = Manager();
 		if (gm == null || gm.modalDialogList.Count == 0) return null;
 		return gm.modalDialogList[gm.modalDialogList.Count - 1];
 	}
@@ -495,20 +528,36 @@ public class Game
 		return false;
 	}
 
-	private static void Collect<T>(Transform t, List<T> list) where T : Component
+	// キャンバスの下にあるものだけが画面に出る
+	private static bool OnScreen(GameObject go, bool onScreen)
+	{
+		if (onScreen) return true;
+		Canvas canvas = go.GetComponent<Canvas>();
+		return canvas != null && canvas.enabled;
+	}
+
+	private static void Collect<T>(Transform t, List<T> list, bool onScreen) where T : Component
 	{
 		if (!t.gameObject.activeInHierarchy) return;
+		onScreen = OnScreen(t.gameObject, onScreen);
 		T c = t.GetComponent<T>();
-		if (c != null) list.Add(c);
+		if (c != null && onScreen) list.Add(c);
 		for (int i = 0; i < t.childCount; i++) {
-			Collect(t.GetChild(i), list);
+			Collect(t.GetChild(i), list, onScreen);
 		}
 	}
 
-	private static void CollectControls(Transform t, List<Control> list)
+	private static void CollectControls(Transform t, List<Control> list, bool onScreen)
 	{
 		if (!t.gameObject.activeInHierarchy) return;
 		GameObject go = t.gameObject;
+		onScreen = OnScreen(go, onScreen);
+		if (!onScreen) {
+			for (int i = 0; i < t.childCount; i++) {
+				CollectControls(t.GetChild(i), list, false);
+			}
+			return;
+		}
 
 		Button b = go.GetComponent<Button>();
 		if (b != null && b.enabled && b.interactable) {
@@ -531,7 +580,7 @@ public class Game
 				c.label = enemy.nameTxt != null ? OneLine(enemy.nameTxt.text) : "";
 			} else {
 				List<string> texts = new List<string>();
-				CollectTexts(t, texts, null, true);
+				CollectTexts(t, texts, null, true, true);
 				c.label = string.Join(" / ", texts.ToArray());
 			}
 			if (string.IsNullOrEmpty(c.label)) c.label = "[" + go.name + "]";
@@ -540,19 +589,19 @@ public class Game
 		}
 
 		Toggle toggle = go.GetComponent<Toggle>();
-		if (toggle != null && toggle.enabled) {
+		if (toggle != null && toggle.enabled && toggle.interactable) {
 			list.Add(new Control { kind = "toggle", name = go.name, toggle = toggle, label = LabelOf(t) + " = " + (toggle.isOn ? "on" : "off") });
 		}
 
 		Dropdown dropdown = go.GetComponent<Dropdown>();
-		if (dropdown != null && dropdown.enabled) {
+		if (dropdown != null && dropdown.enabled && dropdown.interactable) {
 			StringBuilder s = new StringBuilder();
 			for (int i = 0; i < dropdown.options.Count; i++) {
 				if (i > 0) s.Append(", ");
 				s.Append(i).Append(" ").Append(dropdown.options[i].text);
 			}
 			string now = dropdown.value >= 0 && dropdown.value < dropdown.options.Count ? dropdown.options[dropdown.value].text : "";
-			list.Add(new Control { kind = "dropdown", name = go.name, dropdown = dropdown, label = "[" + go.name + "] = " + dropdown.value + " " + now + " (" + s + ")" });
+			list.Add(new Control { kind = "dropdown", name = go.name, dropdown = dropdown, label = LabelOf(t) + " = " + dropdown.value + " " + now + " (" + s + ")" });
 		}
 
 		EventTrigger pad = go.GetComponent<EventTrigger>();
@@ -561,14 +610,13 @@ public class Game
 		}
 
 		for (int i = 0; i < t.childCount; i++) {
-			CollectControls(t.GetChild(i), list);
+			CollectControls(t.GetChild(i), list, true);
 		}
 	}
 
 	private static string PadLabel(EventTrigger pad)
 	{
-		DungeonScene scene = pad.GetComponentInParent<DungeonScene>();
-		if (scene == null) scene = UnityEngine.Object.FindObjectOfType<DungeonScene>();
+		DungeonScene scene = UnityEngine.Object.FindObjectOfType<DungeonScene>();
 		if (scene != null) {
 			if (pad == scene.LU) return "LU (up-left)";
 			if (pad == scene.RU) return "RU (up-right)";
@@ -581,7 +629,7 @@ public class Game
 	private static string LabelOf(Transform t)
 	{
 		List<string> texts = new List<string>();
-		CollectTexts(t, texts, null, true);
+		CollectTexts(t, texts, null, true, true);
 		return texts.Count > 0 ? string.Join(" / ", texts.ToArray()) : "[" + t.name + "]";
 	}
 
@@ -612,10 +660,11 @@ public class Game
 	/// Texts shown under t, in order (a HyphenationJpn's str in place of its Text). Skips open
 	/// dialogs, controls (their texts are their labels) and the given title, unless inControl.
 	/// </summary>
-	private static void CollectTexts(Transform t, List<string> texts, Text skip, bool inControl = false)
+	private static void CollectTexts(Transform t, List<string> texts, Text skip, bool onScreen, bool inControl = false, bool lines = false)
 	{
 		if (!t.gameObject.activeInHierarchy) return;
 		GameObject go = t.gameObject;
+		onScreen = OnScreen(go, onScreen);
 		if (!inControl) {
 			if (go.GetComponent<ModalDialog>() != null) return;
 			Button b = go.GetComponent<Button>();
@@ -623,16 +672,17 @@ public class Game
 			if (go.GetComponent<Toggle>() != null || go.GetComponent<Dropdown>() != null) return;
 		}
 		HyphenationJpn h = go.GetComponent<HyphenationJpn>();
-		if (h != null) {
-			if (!string.IsNullOrEmpty(h.str)) texts.Add(OneLine(h.str));
+		if (!onScreen) {
+		} else if (h != null) {
+			if (!string.IsNullOrEmpty(h.str)) texts.Add(lines ? h.str.Replace("\r", "").Trim() : OneLine(h.str));
 		} else {
 			Text text = go.GetComponent<Text>();
 			if (text != null && text != skip && text.enabled && !string.IsNullOrEmpty(text.text)) {
-				texts.Add(OneLine(text.text));
+				texts.Add(lines ? text.text.Replace("\r", "").Trim() : OneLine(text.text));
 			}
 		}
 		for (int i = 0; i < t.childCount; i++) {
-			CollectTexts(t.GetChild(i), texts, skip, inControl);
+			CollectTexts(t.GetChild(i), texts, skip, onScreen, inControl, lines);
 		}
 	}
 

@@ -37,6 +37,7 @@ public static class Program
 					Console.WriteLine(e);
 				}
 			}
+			game.Quit();
 		} finally {
 			Game.StopNtp();
 		}

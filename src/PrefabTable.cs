@@ -321,7 +321,8 @@ public static class PrefabTable {
 	/// </summary>
 	static GameObject effect(string path){
 		GameObject root = node(path.Substring(path.LastIndexOf('/') + 1), null);
-		root.AddComponent<ParticleSystem>();
+		ParticleSystem ps = root.AddComponent<ParticleSystem>();
+		ps.stopAction = ParticleSystemStopAction.Destroy;
 		return root;
 	}
 }

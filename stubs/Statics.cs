@@ -96,7 +96,7 @@ namespace UnityEngine
 						foreach (string line in File.ReadAllLines(loadedFrom))
 						{
 							string[] kv = line.Split('\t');
-							if (kv.Length == 2) values[Uri.UnescapeDataString(kv[0])] = Uri.UnescapeDataString(kv[1]);
+							if (kv.Length == 2) values[decode(kv[0])] = decode(kv[1]);
 						}
 				}
 				return values;
@@ -111,8 +111,11 @@ namespace UnityEngine
 		public static string GetString(string key) { string v; return prefs.TryGetValue(key, out v) ? v : ""; }
 		public static void Save()
 		{
-			File.WriteAllLines(file, prefs.Select(kv => Uri.EscapeDataString(kv.Key) + "\t" + Uri.EscapeDataString(kv.Value)).ToArray());
+			File.WriteAllLines(file, prefs.Select(kv => encode(kv.Key) + "\t" + encode(kv.Value)).ToArray());
 		}
+
+		static string encode(string s) { return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(s)); }
+		static string decode(string s) { return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(s)); }
 	}
 
 	public class TextAsset : Object
@@ -131,6 +134,7 @@ namespace UnityEngine
 		public static Object Load(string path)
 		{
 			Object o;
+			if (string.IsNullOrEmpty(path)) return null;
 			if (cache.TryGetValue(path, out o)) return o;
 			o = fromTable(path) ?? fromFile(path);
 			cache[path] = o;
