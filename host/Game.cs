@@ -46,8 +46,8 @@ public class Game
 		public override string ToString()
 		{
 			string s = kind + " " + label;
-			if (label != "[" + name + "]") {
-				s += " [" + name + "]";
+			if (label != "<" + name + ">") {
+				s += " <" + name + ">";
 			}
 			if (noAction) {
 				s += " (no action)";
@@ -324,7 +324,7 @@ public class Game
 			} else {
 				done = SetValue(n, arg);
 			}
-			if (!done) error = "cannot do that with " + n + " (" + c + ")";
+			if (!done) error = "cannot do that with " + n + " now (" + c + ")";
 		} else {
 			return "commands: N | N VALUE | N down | N up | wait S | back | quit";
 		}
@@ -583,7 +583,7 @@ public class Game
 				CollectTexts(t, texts, null, true, true);
 				c.label = string.Join(" / ", texts.ToArray());
 			}
-			if (string.IsNullOrEmpty(c.label)) c.label = "[" + go.name + "]";
+			if (string.IsNullOrEmpty(c.label)) c.label = "<" + go.name + ">";
 			c.noAction = b.onClick.listenerCount == 0;
 			list.Add(c);
 		}
@@ -623,14 +623,14 @@ public class Game
 			if (pad == scene.RD) return "RD (down-right)";
 			if (pad == scene.LD) return "LD (down-left)";
 		}
-		return "[" + pad.name + "]";
+		return "<" + pad.name + ">";
 	}
 
 	private static string LabelOf(Transform t)
 	{
 		List<string> texts = new List<string>();
 		CollectTexts(t, texts, null, true, true);
-		return texts.Count > 0 ? string.Join(" / ", texts.ToArray()) : "[" + t.name + "]";
+		return texts.Count > 0 ? string.Join(" / ", texts.ToArray()) : "<" + t.name + ">";
 	}
 
 	// ボタンを持つリストセル (ボタンと同じか上のオブジェクト)

@@ -28,9 +28,9 @@ public static class Program
 				if (line == null) break;
 				line = line.Trim();
 				if (line == "quit") break;
-				// 入力を待つ間に過ぎた時間のフレームを流す
-				game.CatchUp((float)clock.Elapsed.TotalSeconds);
 				try {
+					// 入力を待つ間に過ぎた時間のフレームを流す
+					game.CatchUp((float)clock.Elapsed.TotalSeconds);
 					string message = game.Command(line);
 					if (message != null) Console.WriteLine(message);
 				} catch (Exception e) {

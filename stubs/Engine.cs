@@ -392,6 +392,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in sceneObjects())
 				foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour && ((Behaviour)c).awoken) send(c, "OnApplicationQuit");
+			PlayerPrefs.Save();
 		}
 
 		/// <summary>Forgets every object, as a fresh start of the player.</summary>
