@@ -193,13 +193,17 @@ public class Game
 	}
 
 	/// <summary>
-	/// The number of the first control whose label or object name contains text, or 0.
+	/// The number of the first control whose label (or object name) is text; else whose label
+	/// starts with text; else contains it. 0 when none.
 	/// </summary>
 	public int Find(string text)
 	{
 		List<Control> list = Controls();
-		for (int i = 0; i < list.Count; i++) {
-			if (list[i].label.Contains(text) || list[i].name == text) return i + 1;
+		for (int pass = 0; pass < 3; pass++) {
+			for (int i = 0; i < list.Count; i++) {
+				string label = list[i].label;
+				if (pass == 0 ? label == text || list[i].name == text : pass == 1 ? label.StartsWith(text, StringComparison.Ordinal) : label.Contains(text)) return i + 1;
+			}
 		}
 		return 0;
 	}
@@ -409,9 +413,10 @@ public class Game
 			sb.AppendLine("enemies:");
 			foreach (BattleEnemy e in enemies) {
 				sb.Append("  ").Append(e.nameTxt != null ? e.nameTxt.text : e.name);
-				if (e.actSlider != null) sb.Append("  gauge ").Append((int)Math.Round(e.actSlider.value * 100)).Append("%");
+				if (e.actSlider != null) sb.Append("  gauge ").Append((int)Math.Round(Math.Max(0f, Math.Min(1f, e.actSlider.value)) * 100)).Append("%");
 				if (e.monster != null && e.monster.isDead()) sb.Append("  (defeated)");
 				if (e.battleScene != null && e.battleScene.selectEnemy == e) sb.Append("  (target)");
+				sb.Append(Popup(e.popupDamage));
 				sb.AppendLine();
 			}
 		}
@@ -448,7 +453,23 @@ public class Game
 			sb.Append("  (ready)");
 		}
 		if (m.isDefend) sb.Append("  (defending)");
+		if (c.atkUpCountLeft > 0) sb.Append("  ATK+ ").Append(c.atkUpCountLeft);
+		if (c.defUpCountLeft > 0) sb.Append("  DEF+ ").Append(c.defUpCountLeft);
+		if (c.magUpCountLeft > 0) sb.Append("  MAG+ ").Append(c.magUpCountLeft);
+		if (c.spdUpCountLeft > 0) sb.Append("  SPD+ ").Append(c.spdUpCountLeft);
+		sb.Append(Popup(m.popupDamage));
 		return sb.ToString();
+	}
+
+	// 出ている数字 (ダメージ・回復)
+	private static string Popup(PopupDamageText popup)
+	{
+		if (popup == null || !popup.gameObject.activeInHierarchy) return "";
+		StringBuilder sb = new StringBuilder();
+		foreach (Text w in new[] { popup.Word1, popup.Word2, popup.Word3, popup.Word4, popup.Word5 }) {
+			if (w != null && w.gameObject.activeInHierarchy && w.enabled && w.color.a > 0) sb.Append(w.text);
+		}
+		return sb.Length > 0 ? "  popup " + sb : "";
 	}
 
 	// プレイヤーのまわりの階層。上 = LU (x+1)、右 = RU (y+1)、下 = RD、左 = LD
@@ -616,14 +637,16 @@ public class Game
 
 	private static string PadLabel(EventTrigger pad)
 	{
+		string label = LabelOf(pad.transform);
 		DungeonScene scene = UnityEngine.Object.FindObjectOfType<DungeonScene>();
 		if (scene != null) {
-			if (pad == scene.LU) return "LU (up-left)";
-			if (pad == scene.RU) return "RU (up-right)";
-			if (pad == scene.RD) return "RD (down-right)";
-			if (pad == scene.LD) return "LD (down-left)";
+			// 地図の向き: 上 = LU
+			if (pad == scene.LU) return label + " (map up)";
+			if (pad == scene.RU) return label + " (map right)";
+			if (pad == scene.RD) return label + " (map down)";
+			if (pad == scene.LD) return label + " (map left)";
 		}
-		return "<" + pad.name + ">";
+		return label;
 	}
 
 	private static string LabelOf(Transform t)
@@ -669,7 +692,9 @@ public class Game
 			if (go.GetComponent<ModalDialog>() != null) return;
 			Button b = go.GetComponent<Button>();
 			if (b != null && b.enabled && b.interactable) return;
-			if (go.GetComponent<Toggle>() != null || go.GetComponent<Dropdown>() != null) return;
+			if (go.GetComponent<Toggle>() != null || go.GetComponent<Dropdown>() != null || go.GetComponent<EventTrigger>() != null) return;
+			// 味方と敵は party / enemies に出す
+			if (go.GetComponent<BattleMember>() != null || go.GetComponent<BattleEnemy>() != null) return;
 		}
 		HyphenationJpn h = go.GetComponent<HyphenationJpn>();
 		if (!onScreen) {
@@ -677,7 +702,7 @@ public class Game
 			if (!string.IsNullOrEmpty(h.str)) texts.Add(lines ? h.str.Replace("\r", "").Trim() : OneLine(h.str));
 		} else {
 			Text text = go.GetComponent<Text>();
-			if (text != null && text != skip && text.enabled && !string.IsNullOrEmpty(text.text)) {
+			if (text != null && text != skip && text.enabled && text.color.a > 0 && !string.IsNullOrEmpty(text.text)) {
 				texts.Add(lines ? text.text.Replace("\r", "").Trim() : OneLine(text.text));
 			}
 		}

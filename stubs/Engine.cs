@@ -296,18 +296,21 @@ namespace UnityEngine
 			if (b.enabled && !b.destroyed) send(b, "OnEnable");
 		}
 
+		static Dictionary<KeyValuePair<Type, string>, MethodInfo> messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+
 		internal static void send(Component c, string message)
 		{
-			for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(c.GetType(), message);
+			MethodInfo m;
+			if (!messages.TryGetValue(key, out m))
 			{
-				MethodInfo m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-				if (m != null)
-				{
-					object r = m.Invoke(c, null);
-					if (r is IEnumerator && c is MonoBehaviour) ((MonoBehaviour)c).StartCoroutine((IEnumerator)r);
-					return;
-				}
+				for (Type t = c.GetType(); m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+					m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+				messages[key] = m;
 			}
+			if (m == null) return;
+			object r = m.Invoke(c, null);
+			if (r is IEnumerator && c is MonoBehaviour) ((MonoBehaviour)c).StartCoroutine((IEnumerator)r);
 		}
 
 		internal static void stopCoroutines(GameObject go)
