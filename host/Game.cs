@@ -34,7 +34,7 @@ public class Game
 	/// </summary>
 	public class Control
 	{
-		public string kind;		// button, cell, toggle, dropdown, pad
+		public string kind;		// button, cell, member, enemy, toggle, dropdown, pad
 		public string name;		// object name
 		public string label;	// texts shown on it
 		public bool noAction;	// a button with no listener
@@ -379,7 +379,8 @@ public class Game
 		List<ModalDialog> dialogs = gm != null ? gm.modalDialogList : new List<ModalDialog>();
 		foreach (ModalDialog d in dialogs) {
 			if (d == null) continue;
-			sb.Append("[dialog] ").AppendLine(d.titleText != null ? OneLine(d.titleText.text) : "");
+			string title = d.titleText != null ? OneLine(d.titleText.text) : "";
+			sb.Append("[dialog]").AppendLine(title == "" ? "" : " " + title);
 			List<string> texts = new List<string>();
 			for (int i = 0; i < d.transform.childCount; i++) {
 				CollectTexts(d.transform.GetChild(i), texts, d.titleText, true, false, true);

@@ -17,7 +17,11 @@ public static class Program
 		game.realTime = true;
 		try {
 			game.Start();
-			game.Wait(1f);
+			// StartScene が事務所へ移るまで (長くて5秒)
+			for (int i = 0; i < 10 && game.SceneName() == "StartScene"; i++) {
+				game.Wait(0.5f);
+			}
+			game.Wait(0.5f);
 			Stopwatch clock = Stopwatch.StartNew();
 			while (true) {
 				Console.Write(game.Screen());
@@ -29,8 +33,8 @@ public static class Program
 				line = line.Trim();
 				if (line == "quit") break;
 				try {
-					// 入力を待つ間に過ぎた時間のフレームを流す
-					game.CatchUp((float)clock.Elapsed.TotalSeconds);
+					// 入力を待つ間に過ぎた時間のフレームを流す (長くて30秒分)
+					game.CatchUp((float)Math.Min(clock.Elapsed.TotalSeconds, 30));
 					string message = game.Command(line);
 					if (message != null) Console.WriteLine(message);
 				} catch (Exception e) {

@@ -112,7 +112,8 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
-		public float value;
+		float _value;
+		public float value { get { return _value; } set { _value = Mathf.Max(0f, Mathf.Min(1f, value)); } }
 	}
 
 	public class Toggle : Selectable
