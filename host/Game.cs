@@ -272,7 +272,8 @@ public class Game
 	private bool Press(int number, EventTriggerType type)
 	{
 		Control c = Get(number);
-		if (c == null || c.pad == null || !Usable(c)) return false;
+		// 離すのは押した指: 押している間に開いたダイアログの後ろでも届く
+		if (c == null || c.pad == null || !(type == EventTriggerType.PointerUp ? c.pad.gameObject.activeInHierarchy : Usable(c))) return false;
 		if (type == EventTriggerType.PointerDown) Input.mouseDownThisFrame = true;
 		// コールバックが triggers を書き換えるので写しを回す
 		foreach (EventTrigger.Entry e in c.pad.triggers.ToArray()) {

@@ -296,17 +296,18 @@ namespace UnityEngine
 			if (b.enabled && !b.destroyed) send(b, "OnEnable");
 		}
 
-		static Dictionary<KeyValuePair<Type, string>, MethodInfo> messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+		static Dictionary<Type, Dictionary<string, MethodInfo>> messages = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
 		internal static void send(Component c, string message)
 		{
-			KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(c.GetType(), message);
+			Dictionary<string, MethodInfo> byName;
+			if (!messages.TryGetValue(c.GetType(), out byName)) messages[c.GetType()] = byName = new Dictionary<string, MethodInfo>();
 			MethodInfo m;
-			if (!messages.TryGetValue(key, out m))
+			if (!byName.TryGetValue(message, out m))
 			{
 				for (Type t = c.GetType(); m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 					m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-				messages[key] = m;
+				byName[message] = m;
 			}
 			if (m == null) return;
 			object r = m.Invoke(c, null);
