@@ -28,6 +28,8 @@ public class Game
 
 	// 最後に見せた操作の一覧 (番号はこれを指す)
 	private List<Control> shown;
+	// 押したままの方向パッド (ダイアログが開いても離せるように一覧に残す)
+	private List<EventTrigger> held = new List<EventTrigger>();
 
 	/// <summary>
 	/// One usable control of the screen, as listed with a number.
@@ -183,6 +185,9 @@ public class Game
 		ModalDialog top = TopDialog();
 		if (top != null) {
 			CollectControls(top.transform, list, true);
+			foreach (EventTrigger pad in held) {
+				if (pad != null && pad.gameObject.activeInHierarchy) list.Add(new Control { kind = "pad", name = pad.name, pad = pad, label = PadLabel(pad) + " (held)" });
+			}
 		} else {
 			foreach (Transform root in Roots()) {
 				CollectControls(root, list, false);
@@ -275,6 +280,8 @@ public class Game
 		// 離すのは押した指: 押している間に開いたダイアログの後ろでも届く
 		if (c == null || c.pad == null || !(type == EventTriggerType.PointerUp ? c.pad.gameObject.activeInHierarchy : Usable(c))) return false;
 		if (type == EventTriggerType.PointerDown) Input.mouseDownThisFrame = true;
+		held.Remove(c.pad);
+		if (type == EventTriggerType.PointerDown) held.Add(c.pad);
 		// コールバックが triggers を書き換えるので写しを回す
 		foreach (EventTrigger.Entry e in c.pad.triggers.ToArray()) {
 			if (e.eventID == type) {
