@@ -321,7 +321,7 @@ public class BattleScene : MonoBehaviour {
 			});
 		} else {
 			// Without escape the dialog passes no confirm action, so it only shows the status.
-			GameManager.Instance.showConfirmDialog (canvas, message, LocalizeManager.Instance.Get("現在の探索状況"), LocalizeManager.Instance.Get("戦闘から逃げる"), null, null, null, () => {
+			GameManager.Instance.showConfirmDialog (canvas, message, title, LocalizeManager.Instance.Get("戦闘から逃げる"), null, null, null, () => {
 				isAction = false;
 			});
 		}

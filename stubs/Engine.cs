@@ -58,7 +58,6 @@ namespace UnityEngine
 		}
 
 		public static Object Instantiate(Object original) { return Instantiate(original, Vector3.zero, Quaternion.identity); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			GameObject go = original as GameObject;
@@ -209,7 +208,6 @@ namespace UnityEngine
 			co.step();
 			return co;
 		}
-		public void StopAllCoroutines() { foreach (Coroutine co in EngineLoop.coroutines) if (co.owner == this) co.done = true; }
 	}
 
 	public class YieldInstruction { }
@@ -459,7 +457,7 @@ namespace UnityEngine
 				{
 					if (f.Name == "gameObject" || f.Name == "awoken" || f.Name == "started") continue;
 					bool engineField = f.DeclaringType.Assembly == typeof(Object).Assembly;
-					if (!engineField && !f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+					if (!engineField && !f.IsPublic) continue;
 					object v = f.GetValue(from);
 					if (v is Events.UnityEventBase) continue;
 					f.SetValue(to, remap(v, map));
@@ -492,7 +490,4 @@ namespace UnityEngine
 			public int GetHashCode(Object o) { return o.GetInstanceID(); }
 		}
 	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
 }

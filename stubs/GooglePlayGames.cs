@@ -29,7 +29,7 @@ namespace GooglePlayGames
 			return Instance;
 		}
 
-		readonly LocalUser user = new LocalUser();
+		bool authenticated;
 		readonly SavedGameClient savedGame = new SavedGameClient();
 
 		PlayGamesPlatform() { }
@@ -40,21 +40,20 @@ namespace GooglePlayGames
 			get { return Path.Combine(Application.persistentDataPath, "GooglePlayGames"); }
 		}
 
-		public ILocalUser localUser { get { return user; } }
-
 		public ISavedGameClient SavedGame { get { return savedGame; } }
 
-		public bool IsAuthenticated() { return user.authenticated; }
+		public bool IsAuthenticated() { return authenticated; }
 
 		// Sign-in always succeeds, as the local player.
 		public void Authenticate(Action<bool> callback)
 		{
-			user.Authenticate(callback);
+			authenticated = true;
+			if (callback != null) callback(true);
 		}
 
 		public void SignOut()
 		{
-			user.authenticated = false;
+			authenticated = false;
 		}
 
 		// Null while signed out; otherwise the achievement, locked until ReportProgress reaches 100.
@@ -100,18 +99,6 @@ namespace GooglePlayGames
 		{
 			if (!File.Exists(achievementsFile)) return new List<string>();
 			return new List<string>(File.ReadAllLines(achievementsFile));
-		}
-
-		class LocalUser : ILocalUser
-		{
-			public bool authenticated { get; set; }
-			public string userName { get { return authenticated ? "Local Player" : ""; } }
-
-			public void Authenticate(Action<bool> callback)
-			{
-				authenticated = true;
-				if (callback != null) callback(true);
-			}
 		}
 	}
 }

@@ -1,5 +1,4 @@
 // Stand-in for Unity's social platform hook (UnityEngine.Social and UnityEngine.SocialPlatforms), written from what src/ and the Google Play Games stand-in call.
-using System;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
@@ -8,22 +7,10 @@ namespace UnityEngine
 	{
 		// The platform that Activate() installs; null until then.
 		public static ISocialPlatform Active { get; set; }
-
-		public static ILocalUser localUser { get { return Active.localUser; } }
 	}
 }
 
 namespace UnityEngine.SocialPlatforms
 {
-	public interface ISocialPlatform
-	{
-		ILocalUser localUser { get; }
-	}
-
-	public interface ILocalUser
-	{
-		bool authenticated { get; }
-		string userName { get; }
-		void Authenticate(Action<bool> callback);
-	}
+	public interface ISocialPlatform { }
 }
