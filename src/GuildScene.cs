@@ -440,7 +440,7 @@ public class GuildScene : MonoBehaviour
             if (isTicket)
                 charaId = summonTicket(false);
             else
-                charaId = summonPaid(SummonablePayCharacters(resultCharaList));
+                charaId = summonPaid(SummonablePayCharacters());
 
             var chara = GameManager.Instance.getCharacter(charaId);
             if (chara == null)

@@ -219,6 +219,29 @@ public class GuildJobTests : JobTest
 	}
 
 	/// <summary>
+	/// A paid six summon with just 7 rarity steps left in the pool: every draw raises one of the two
+	/// mercenaries that still have steps, and none falls outside the table or turns into CP.
+	/// </summary>
+	[Fact]
+	public void PaidSixSummonDrawsOnlyMercenariesWithStepsLeft()
+	{
+		UnityEngine.Random.InitState(3);
+		for (int id = 1; id <= 20; id++) {
+			CharacterModel c = new CharacterModel(id);
+			c.rare = c.maxRare - (id == 3 ? 4 : id == 4 ? 3 : 0);
+			data.saveMember(c);
+		}
+		int cp = data.Cp;
+		MoveTo("ギルド", "GuildScene");
+		TestStore.PayNextPurchase();
+		Summon("上級六連召喚");
+		Result();
+		Assert.Equal(20, data.members().Count);
+		Assert.Equal(cp, data.Cp);
+		Assert.Equal(1, data.members().Sum(m => m.maxRare - m.rare));
+	}
+
+	/// <summary>
 	/// The Guild's 育成: limit break, level training and learning a skill, each paying the CP that
 	/// its button shows.
 	/// </summary>

@@ -25,7 +25,7 @@ public abstract class JobTest : RuleTestBase
 	/// <summary>Taps the control with this label or object name, then lets a second pass.</summary>
 	protected void Tap(string text, float wait = 1f)
 	{
-		if (!game.Tap(text)) Assert.True(false, "no control '" + text + "' on screen:\n" + game.Screen());
+		if (!game.Tap(text)) Assert.Fail("no control '" + text + "' on screen:\n" + game.Screen());
 		game.Wait(wait);
 	}
 
