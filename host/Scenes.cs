@@ -208,15 +208,6 @@ public static class Scenes {
 	/// <summary>
 	/// A row of 9 stars (up to 8 rarities, shifted one slot when fewer).
 	/// </summary>
-	static List<Image> stars(string name, GameObject parent){
-		GameObject row = node(name, parent);
-		List<Image> list = new List<Image>();
-		for(int i = 0; i < 9; i++){
-			list.Add(image("Star" + (i + 1), row));
-		}
-		return list;
-	}
-
 	//---------------------------------------------------
 	// 事務所のダイアログ
 	//---------------------------------------------------

@@ -60,6 +60,16 @@ public static class PrefabTable {
 		return btn.transform.GetChild(0).GetComponent<Text>();
 	}
 
+	// 9つの星 (レア度)
+	public static System.Collections.Generic.List<Image> stars(string name, GameObject parent){
+		GameObject row = node(name, parent);
+		System.Collections.Generic.List<Image> list = new System.Collections.Generic.List<Image>();
+		for(int i = 0; i < 9; i++){
+			list.Add(image("Star" + (i + 1), row));
+		}
+		return list;
+	}
+
 	public static Slider slider(string name, GameObject parent){
 		return node(name, parent).AddComponent<Slider>();
 	}
@@ -188,12 +198,9 @@ public static class PrefabTable {
 	/// The cell itself is the button, with its icon and texts inside.
 	/// </summary>
 	static GameObject imageTextButtonListCell(){
-		GameObject root = node("ImageTextButtonListCell", null);
-		size(root, 560, 120);
+		GameObject root = cellNode("ImageTextButtonListCell", 120);
 		ImageTextButtonListCell cell = root.AddComponent<ImageTextButtonListCell>();
-		Image bg = root.AddComponent<Image>();
-		Button btn = root.AddComponent<Button>();
-		btn.image = bg;
+		Button btn = root.GetComponent<Button>();
 
 		cell.image = image("Image", root);
 		size(cell.image.gameObject, 100, 100);
@@ -204,13 +211,19 @@ public static class PrefabTable {
 		return root;
 	}
 
-	static GameObject textButtonListCell(){
-		GameObject root = node("TextButtonListCell", null);
-		size(root, 560, 90);
-		TextButtonListCell cell = root.AddComponent<TextButtonListCell>();
-		Image bg = root.AddComponent<Image>();
+	// リストのセル: セルそのものがボタン
+	static GameObject cellNode(string name, float height){
+		GameObject root = node(name, null);
+		size(root, 560, height);
 		Button btn = root.AddComponent<Button>();
-		btn.image = bg;
+		btn.image = root.AddComponent<Image>();
+		return root;
+	}
+
+	static GameObject textButtonListCell(){
+		GameObject root = cellNode("TextButtonListCell", 90);
+		TextButtonListCell cell = root.AddComponent<TextButtonListCell>();
+		Button btn = root.GetComponent<Button>();
 
 		cell.detail = hyphenation("Detail", root);
 		cell.cellBtn = btn;
@@ -261,11 +274,7 @@ public static class PrefabTable {
 		view.jobIcon = image("JobIcon", root);
 		view.nameText = text("NameText", root);
 
-		GameObject stars = node("RareIcons", root);
-		view.rareIconList = new System.Collections.Generic.List<Image>();
-		for(int i = 0; i < 9; i++){
-			view.rareIconList.Add(image("Star" + i, stars));
-		}
+		view.rareIconList = stars("RareIcons", root);
 
 		view.lv_hp_atk_spd = text("Lv_Hp_Atk_Spd", root);
 		view.mp_def_mag = text("Mp_Def_Mag", root);
