@@ -458,7 +458,9 @@ public class BattleScene : MonoBehaviour {
 					}
 					// The short delay lets the dialog close before battle resumes.
 					GameManager.Instance.DelayAction (.1f, () => {
-						if (isBossBattle ())
+						if (GameManager.Instance.NowDungeon.dClass == DungeonDataModel.DUNGEON_CLASS.RANK_XYZ)
+							SoundManager.Instance.fadeStartBGM (isBossBattle () ? "sound/ontama/senrangensoukyoku" : "sound/ontama/mukisudesyouriseyo");
+						else if (isBossBattle ())
 							SoundManager.Instance.fadeStartBGM ("sound/ontama/mukisudesyouriseyo");
 						else
 							SoundManager.Instance.fadeStartBGM ("sound/pocketSound/mission");

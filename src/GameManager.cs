@@ -678,10 +678,10 @@ public class GameManager : MonoBehaviour {
         }
 
         //通信を廃棄
-        if (udpClient != null)
+        UdpClient client = Interlocked.Exchange(ref udpClient, null);
+        if (client != null)
         {
-            udpClient.Close();
-            udpClient = null;
+            client.Close();
         }
     }
 
@@ -708,10 +708,10 @@ public class GameManager : MonoBehaviour {
     private void OnApplicationQuit()
     {
         releaseThread();
-        if (udpClient != null)
+        UdpClient client = Interlocked.Exchange(ref udpClient, null);
+        if (client != null)
         {
-            udpClient.Close();
-            udpClient = null;
+            client.Close();
         }
     }
 

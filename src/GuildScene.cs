@@ -113,7 +113,7 @@ public class GuildScene : MonoBehaviour
             });
         }
 
-        else if (summonablePaidCount >= 7)
+        else if (summonablePaidCount >= 6)
         {
             productSummon6 = IAPManager.Instance.product(IAPManager.SUMMON6);
             if (productSummon6 != null)
@@ -745,8 +745,8 @@ public class GuildScene : MonoBehaviour
         int maxDice = 100;
         int dice = UnityEngine.Random.Range(0, maxDice);
 
-        // 80%以上で★4
-        if (dice >= 80)
+        // 75%以上で★4
+        if (dice >= 75)
         {
             rare = 4;
         }

@@ -107,18 +107,16 @@ public class MapToken : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Neighbour lookups assume a 50 by 50 grid. They return null past the top or bottom edge.
+	/// Neighbour lookups assume a 50 by 50 grid. They return null past any edge.
 	/// </summary>
 	public MapToken getRightDMap(MapManager manager){
 		int x = model.xIndex;
 		int y = model.yIndex;
 
-		// A step in x past column 0 wraps to column 49 of the previous row instead of stopping at
-		// the edge. For example, (0,3) gives (49,2).
+		// A step in x past column 0 is off the map, like the other edges.
 		x -= 1;
 		if(x < 0){
-			x = 49;
-			y -= 1;
+			return null;
 		}
 
 		if(y >= 0){
@@ -142,11 +140,10 @@ public class MapToken : MonoBehaviour {
 		int x = model.xIndex;
 		int y = model.yIndex;
 
-		// Mirrors getRightDMap: x 49 wraps to column 0 of the next row, and row 50 returns null.
+		// Mirrors getRightDMap: past column 49 is off the map.
 		x += 1;
 		if(x >= 50){
-			x = 0;
-			y += 1;
+			return null;
 		}
 		
 		if(y < 50){

@@ -88,7 +88,7 @@ public class ModalDialog : MonoBehaviour {
 			case ANIMATION_STATUS.OPEN:
 				// Each frame grows the height by target/7, so the open finishes in about 7 frames.
 				// The final frame snaps to the exact target.
-				if(nowHeight+ANIMATION_FRANE >= targetDialogHeight){
+				if(nowHeight+(targetDialogHeight/ANIMATION_FRANE) >= targetDialogHeight){
 					//アニメーションの最終フレーム
 					animeState = ANIMATION_STATUS.NONE;
 
@@ -112,7 +112,7 @@ public class ModalDialog : MonoBehaviour {
 				break;
 			case ANIMATION_STATUS.CLOSE:
 				// Closing ends at a height of 20, the same start height that show() uses.
-				if(nowHeight-ANIMATION_FRANE <= 20){
+				if(nowHeight-(targetDialogHeight/ANIMATION_FRANE) <= 20){
 					animeState = ANIMATION_STATUS.NONE;
 					if(mainContentsPanel != null){
 						if(rootObject != null){

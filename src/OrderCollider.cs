@@ -58,7 +58,7 @@ public class OrderCollider : MonoBehaviour {
 		//再計算
 		characterRenderer.sortingOrder = 0;
 		foreach(Renderer render in character.collisionRendererList){
-			if(characterRenderer.sortingOrder > render.sortingOrder){
+			if(characterRenderer.sortingOrder >= render.sortingOrder){
 				characterRenderer.sortingOrder = render.sortingOrder-1;
 			}
 		}
@@ -81,7 +81,7 @@ public class OrderCollider : MonoBehaviour {
 		//再計算
 		characterRenderer.sortingOrder = 0;
 		foreach(Renderer render in character.collisionRendererList){
-			if(characterRenderer.sortingOrder > render.sortingOrder){
+			if(characterRenderer.sortingOrder >= render.sortingOrder){
 				characterRenderer.sortingOrder = render.sortingOrder-1;
 			}
 		}

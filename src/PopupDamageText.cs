@@ -170,12 +170,13 @@ public class PopupDamageText : MonoBehaviour {
       Word4.text = string.Empty;
       Word5.text = string.Empty;
 
-      // Status becomes NONE before the callback runs, so a callback that calls start() again is
-      // not overwritten by this line.
+      // Status becomes NONE and the callback is cleared before it runs, so a callback that calls
+      // start() again keeps the status and end callback that it sets.
       animeStatus = POPUP_ANIME.NONE;
       if (endAction != null) {
-        endAction();
+        UnityAction action = endAction;
         endAction = null;
+        action();
       }
       break;
     }

@@ -119,8 +119,9 @@ public abstract class DungeonJobTest : JobTest
 public class DungeonJobTests : DungeonJobTest
 {
 	/// <summary>
-	/// A wall stops a step; a floor tile takes it. The down stair leads to floor 2 beside its up
-	/// stair, and that one back up to a new floor 1 beside its down stair.
+	/// A wall stops a step; a floor tile takes it; past the map's side edges there is no tile. The
+	/// down stair leads to floor 2 beside its up stair, and that one back up to a new floor 1 beside
+	/// its down stair.
 	/// </summary>
 	[Fact]
 	public void WalkAndTakeTheStairsDownAndUp()
@@ -133,6 +134,10 @@ public class DungeonJobTests : DungeonJobTest
 		Assert.False(Step("LD"));
 		Assert.True(Step("RU"));
 		Assert.Equal(11, gm.NowY());
+		// 左右の端の先はマップの外で、隣の行へは回り込まない
+		MapManager manager = UnityEngine.Object.FindObjectOfType<MapManager>();
+		Assert.Null(manager.getMapToken(0, 3).getRightDMap(manager));
+		Assert.Null(manager.getMapToken(49, 3).getLeftUMap(manager));
 
 		DungeonScene floor1 = Floor();
 		Assert.True(Step("LU"));

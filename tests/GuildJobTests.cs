@@ -170,7 +170,7 @@ public class GuildJobTests : JobTest
 	/// <summary>
 	/// Issue 8: a paid summon answered unpaid shows the error and changes nothing; paid, it
 	/// summons and consumes the product; paid and not consumed (the game quit during the
-	/// animation), it is offered again after a restart and completes.
+	/// animation), it is offered again after a restart and completes. Draws follow the odds shown.
 	/// </summary>
 	[Fact]
 	public void PaidSummonsReachTheStoreAndAnUnconsumedOneIsResumed()
@@ -216,6 +216,14 @@ public class GuildJobTests : JobTest
 		Assert.Equal(before + 6, data.members().Count + RareGain());
 		Assert.Equal(new[] { IAPManager.SUMMON1, IAPManager.SUMMON6 }, TestStore.Confirmed);
 		Assert.Empty(TestStore.Pending);
+
+		// 確認ダイアログに出した出現確率 (★4 25%, ★3 40%, ★2 35%) のとおりに引く
+		var pool = SQLiteManager.Instance.getDataTable("character").Rows.Where(r => (int)r["baseRare"] > 1).Select(r => new CharacterTable((int)r["id"])).ToList();
+		GuildScene guild = UnityEngine.Object.FindObjectOfType<GuildScene>();
+		int[] drawn = new int[5];
+		for (int i = 0; i < 4000; i++) drawn[new CharacterTable(guild.summonPaid(pool)).baseRare]++;
+		Assert.InRange(drawn[4], 920, 1080);
+		Assert.InRange(drawn[3], 1520, 1680);
 	}
 
 	/// <summary>

@@ -176,6 +176,35 @@ public class RuleTests : RuleTestBase
 		}
 	}
 
+	/// <summary>
+	/// When the stair stops ordering, the character is drawn below each object that it still
+	/// overlaps, one whose order is 0 too.
+	/// </summary>
+	[Fact]
+	public void StairLeavesTheCharacterBelowWhatItOverlaps()
+	{
+		PlayCharacter player = new GameObject("player").AddComponent<PlayCharacter>();
+		SpriteRenderer own = player.gameObject.AddComponent<SpriteRenderer>();
+		OrderCollider stair = new GameObject("UpStair").AddComponent<OrderCollider>();
+		stair.spriteRenderer = new GameObject("stair").AddComponent<SpriteRenderer>();
+		player.collisionRendererList.Add(new GameObject("crystal").AddComponent<SpriteRenderer>());
+		player.collisionRendererList.Add(stair.spriteRenderer);
+		stair.stopOrderCheck(player);
+		Assert.Equal(-1, own.sortingOrder);
+	}
+
+	/// <summary>An end callback that starts the popup again gets the new popup's end callback called.</summary>
+	[Fact]
+	public void PopupStartedAgainFromItsEndCallsItsNewEnd()
+	{
+		Resources.prefabs = PrefabTable.Build;
+		PopupDamageText popup = ((GameObject)Object.Instantiate(Resources.Load("Prefabs/PopupText"))).GetComponent<PopupDamageText>();
+		bool second = false;
+		popup.start("12", new Color(0.8f, 0, 0, 1), () => popup.start("3", new Color(0, 0.8f, 0, 1), () => second = true));
+		for (int i = 0; i < 200 && !second; i++) EngineLoop.Step(1 / 30f);
+		Assert.True(second);
+	}
+
 	/// <summary>The save and a running dungeon come back the same after a restart.</summary>
 	[Fact]
 	public void SaveSurvivesARestart()
