@@ -1,347 +1,319 @@
 using UnityEngine;
+using System.Collections.Generic;
 using System;
-using System.Runtime.Serialization.Formatters;
 
 /// <summary>
-/// One row of the "character" table. Base stats are derived from job and baseRare, not read from
-/// the row.
+/// Every public setter below calls GameManager.Instance.saveGameData(), so each single assignment
+/// writes the whole save, even when the value did not change.
 /// </summary>
-public class CharacterTable
+[Serializable]
+public class GameDataModel
 {
-  public int id;
-  string name;
-  string name_e;
-  public string image;
-  public int dHp;
-  public int dMp;
-  public int dAtk;
-  public int dDef;
-  public int dMag;
-  public int dSpd;
-  public GameDataModel.JOB_TYPE jobType;
-  public int baseRare;
-  public CharacterTable(int id) {
-    DataTable dt = SQLiteManager.Instance.getDataTable ("character");
-    // Ids are 1-based and looked up by position id - 1, so rows must be in id order with no gaps.
-    // An out-of-range id only logs, leaving every field at its default (id 0, null strings, zero
-    // stats).
-    if (id <= 0 || dt.Rows.Count < id) {
-      Debug.Log ("CharacterTable id range over");
-      return;
-    }   
+	public int id;
 
-    DataRow dr = dt.Rows [id - 1];
-    this.initWithRow (dr);
-  }
+	//========================================================================================
+	// private variable
+	//========================================================================================
 
-  public CharacterTable(DataRow row) {
-    this.initWithRow (row);
-  }
 
-  void initWithRow(DataRow row) {
-    // Each cast throws if the column holds another type or a database null.
-    this.id = (int)row ["id"];
-    this.name =  (string)row ["name"];
-    this.name_e =  (string)row ["name_e"];
-    this.image = (string)row ["image"];
-    this.jobType = (GameDataModel.JOB_TYPE)(int)row ["job"];
-    this.baseRare = (int)row ["baseRare"];
 
-    // Each stat is a job base plus baseRare, with HP rising 10 per point. A FIGHTER with baseRare
-    // 3 gets HP 430, MP 13, ATK 48, DEF 48, MAG 18 and SPD 33. A job outside these four leaves all
-    // stats at 0.
-    switch (jobType) {
-    case GameDataModel.JOB_TYPE.FIGHTER:
-      this.dHp = 400 + 10 * baseRare;
-      this.dMp = 10 + baseRare;
-      this.dAtk = 45 + baseRare;;
-      this.dDef = 45 + baseRare;
-      this.dMag = 15 + baseRare;
-      this.dSpd = 30 + baseRare;
-      break;
-    case GameDataModel.JOB_TYPE.SCOUT:
-      this.dHp = 300 + 10 * baseRare;
-      this.dMp = 20 + baseRare;
-      this.dAtk = 30 + baseRare;;
-      this.dDef = 35 + baseRare;
-      this.dMag = 20 + baseRare;
-      this.dSpd = 45 + baseRare;
-      break;
-    case GameDataModel.JOB_TYPE.MAGE:
-      this.dHp = 250 + 10 * baseRare;
-      this.dMp = 45 + baseRare;
-      this.dAtk = 20 + baseRare;;
-      this.dDef = 25 + baseRare;
-      this.dMag = 45 + baseRare;
-      this.dSpd = 25 + baseRare;
-      break;
-    case GameDataModel.JOB_TYPE.HEALER:
-      this.dHp = 300 + 10 * baseRare;
-      this.dMp = 40 + baseRare;
-      this.dAtk = 25 + baseRare;;
-      this.dDef = 30 + baseRare;
-      this.dMag = 35 + baseRare;
-      this.dSpd = 30 + baseRare;
-      break;
-    }
-  }
+	private List<CharacterModel> _MemberList;
+	private List<CharacterModel> _PartyList;
+	private DateTime _DungeonRefreshDate;
+	private List<DungeonDataModel> _MirrorDungeonList;
+	private int _NormalDungeonIndex;
+	private int _Cp;
+	private int _Tickets;
+	private int _Revival;
+	private bool _IsConfirmIAB;
+	private bool _IsClearedRookie;
+	private bool _IsClearedBasic;
+	private bool _IsClearedExpert;
+	private bool _IsClearedMaster;
+	private DateTime _DailyJobRefreshDate;
+	private DateTime _DailyRewardRefreshDate;
+	private int _DailyRewardLeftCnt;
+	private PLAYER_TYPE _PlayerType;
 
-  public string icon() {
-    return image + "_icon";
-  }
+	//========================================================================================
+	// public variable
+	//========================================================================================
 
-  public string getName() {
-    // Returns the Japanese name when the game language is Japanese, otherwise name_e.
-    if (GameManager.Instance.isJapanese()) {
-      return name;
-    }
-    return name_e;
-  }
-}
+	public List<int> CollectMonsters;
+	public JOB_TYPE dailyJob;
 
-/// <summary>
-/// One row of the "monster" table. Unlike characters, the stats come straight from the row.
-/// </summary>
-public class MonsterTable {
-  public enum TYPE {
-    NORMAL,
-    BOSS
-  }
+	public enum JOB_TYPE
+	{
+		FIGHTER,
+		SCOUT,
+		MAGE,
+		HEALER
+	}
 
-  public int id;
-  public TYPE type;
-  public int level;
-  string name;
-  string name_e;
-  public string detail;
-  public string image;
-  public int hp;
-  public int atk;
-  public int def;
-  public int mag;
-  public int spd;
+	/// <summary>
+	/// Starts with empty roster, party and collection lists and HEALER, so the first nextDailyJob
+	/// call moves to FIGHTER. MirrorDungeonList stays null until assigned.
+	/// </summary>
+	public GameDataModel()
+	{
+		PartyList = new List<CharacterModel>();
+		MemberList = new List<CharacterModel>();
+		CollectMonsters = new List<int>();
+		dailyJob = JOB_TYPE.HEALER;
+	}
 
-  public int skill1_type;
-  public string skill1_effect;
-  public string skill1_sound;
+	//========================================================================================
+	// getter/setter
+	//========================================================================================
 
-  public int skill2_type;
-  public string skill2_effect;
-  public string skill2_sound;
+	private List<CharacterModel> MemberList { get { return _MemberList; } set { _MemberList = value; } }
+	public List<CharacterModel> PartyList { get { return _PartyList; } private set { _PartyList = value; } }
+	public DateTime DungeonRefreshDate { get { return _DungeonRefreshDate; } set { _DungeonRefreshDate = value; GameManager.Instance.saveGameData(); } }
+	public List<DungeonDataModel> MirrorDungeonList { get { return _MirrorDungeonList; } set { _MirrorDungeonList = value; GameManager.Instance.saveGameData(); } }
+	public int NormalDungeonIndex { get { return _NormalDungeonIndex; } set { _NormalDungeonIndex = value; GameManager.Instance.saveGameData(); } }
+	public int Cp { get { return _Cp; } set { _Cp = value; GameManager.Instance.saveGameData(); } }
+	public int Tickets { get { return _Tickets; } set { _Tickets = value; GameManager.Instance.saveGameData(); } }
+	public int Revival { get { return _Revival; } set { _Revival = value; GameManager.Instance.saveGameData(); } }
+	public bool IsConfirmIAB { get { return _IsConfirmIAB; } set { _IsConfirmIAB = value; GameManager.Instance.saveGameData(); } }
+	public bool IsClearedRookie { get { return _IsClearedRookie; } set { _IsClearedRookie = value; GameManager.Instance.saveGameData(); } }
+	public bool IsClearedBasic { get { return _IsClearedBasic; } set { _IsClearedBasic = value; GameManager.Instance.saveGameData(); } }
+	public bool IsClearedExpert { get { return _IsClearedExpert; } set { _IsClearedExpert = value; GameManager.Instance.saveGameData(); } }
+	public bool IsClearedMaster { get { return _IsClearedMaster; } set { _IsClearedMaster = value; GameManager.Instance.saveGameData(); } }
+	public DateTime DailyJobRefreshDate { get { return _DailyJobRefreshDate; } set { _DailyJobRefreshDate = value; GameManager.Instance.saveGameData(); } }
+	public DateTime DailyRewardRefreshDate { get { return _DailyRewardRefreshDate; } set { _DailyRewardRefreshDate = value; GameManager.Instance.saveGameData(); } }
+	public int DailyRewardLeftCnt { get { return _DailyRewardLeftCnt; } set { _DailyRewardLeftCnt = value; GameManager.Instance.saveGameData(); } }
+	public PLAYER_TYPE PlayerType { get { return _PlayerType; } set { _PlayerType = value; GameManager.Instance.saveGameData(); } }
 
-  public int skill3_type;
-  public string skill3_effect;
-  public string skill3_sound;
+	public List<CharacterModel> members()
+	{
+		// Sorts a copy, highest level first, so callers cannot reorder MemberList through the
+		// result.
+		List<CharacterModel> result = new List<CharacterModel>(MemberList);
+		result.Sort(delegate(CharacterModel a, CharacterModel b)
+		{
+			return b.level - a.level;
+		});
+		return result;
+	}
 
-  public int cp;
+	public void saveMember(CharacterModel newChara)
+	{
+		// isNew becomes true when a member with the same id was found and replaced. Only when none
+		// matched is the character appended and character achievements checked.
+		bool isNew = false;
+		for (int i = 0; i < MemberList.Count; i++)
+		{
+			CharacterModel chara = MemberList[i];
 
-  public MonsterTable (int id)
-  {
-    DataTable dt = SQLiteManager.Instance.getDataTable ("monster");
-    // Same 1-based positional lookup as CharacterTable. An out-of-range id leaves every field at
-    // its default.
-    if (id <= 0 || dt.Rows.Count < id) {
-      Debug.Log ("CharacterTable id range over");
-    } else {
-      DataRow dr = dt.Rows [id - 1];
+			if (chara.id == newChara.id)
+			{
+				MemberList[i] = newChara;
+				isNew = true;
+				break;
+			}
+		}
+		if (!isNew)
+        {
+			MemberList.Add(newChara);
+			GameManager.Instance.checkAchieveCharacters();
+		}
 
-      this.initWithRow (dr);
-    }
-  }
+		// The party holds its own references, so the same id is swapped there too; without this
+		// the party would keep the old object.
+		for (int i = 0; i < PartyList.Count; i++)
+		{
+			CharacterModel chara = PartyList[i];
 
-  public MonsterTable (DataRow row)
-  {
-    this.initWithRow (row);
-  }
+			if (chara.id == newChara.id)
+			{
+				PartyList[i] = newChara;
+				break;
+			}
+		}
+		GameManager.Instance.saveGameData();
+	}
 
-  void initWithRow (DataRow row) {
-    id = (int)row["id"];
-    type = (TYPE)(int)row["type"];
-    level = (int)row["level"];
-    name =  (string)row["name"];
-    // The English name comes from the column "name_en".
-    name_e =  (string)row["name_en"];
-    image = (string)row["image"];
-    detail = (string)row ["detail"];
-    hp = (int)row["hp"];
-    atk = (int)row["atk"];
-    def = (int)row["def"];
-    mag = (int)row["mag"];
-    spd = (int)row["spd"];
+	public void setPartyMember(CharacterModel oldMember, CharacterModel newMember)
+	{
+		// newMember takes oldMember's slot, keeping party order. If oldMember is not in the party,
+		// newMember is appended instead.
+		if (PartyList.Contains(oldMember))
+		{
+			int index = PartyList.IndexOf(oldMember);
+			PartyList.Remove(oldMember);
+			PartyList.Insert(index, newMember);
+		}
+		else
+		{
+			PartyList.Add(newMember);
+		}
+		GameManager.Instance.saveGameData();
+	}
 
-    skill1_type = (int)row["skill1_type"];
-    skill1_effect = (string)row["skill1_effect"];
-    skill1_sound = (string)row["skill1_sound"];
+	public void removePartyMember(CharacterModel member)
+	{
+		PartyList.Remove(member);
+		GameManager.Instance.saveGameData();
+	}
 
-    skill2_type = (int)row["skill2_type"];
-    skill2_effect = (string)row["skill2_effect"];
-    skill2_sound = (string)row["skill2_sound"];
+	public void saveMirror(DungeonDataModel newD)
+	{
+		// Replaces each mirror dungeon whose class matches the current dungeon with newD. With no
+		// match the list is rebuilt unchanged. The assignment at the end saves once.
+		if (GameManager.Instance.NowDungeon == null) return;
+		List<DungeonDataModel> saveList = new List<DungeonDataModel>();
+		foreach (DungeonDataModel d in MirrorDungeonList)
+		{
+			if (d.dClass == GameManager.Instance.NowDungeon.dClass)
+			{
+				saveList.Add(newD);
+			}
+			else
+			{
+				saveList.Add(d);
+			}
+		}
+		MirrorDungeonList = saveList;
+	}
 
-    skill3_type = (int)row["skill3_type"];
-    skill3_effect = (string)row["skill3_effect"];
-    skill3_sound = (string)row["skill3_sound"];
+	public void collectMob(int mobId)
+	{
+		// A null list is recreated before use.
+		if (CollectMonsters == null)
+		{
+			CollectMonsters = new List<int>();
+		}
+		// Duplicate ids are ignored, so achievements are checked and the game saved only on first
+		// collection.
+		if (!CollectMonsters.Contains(mobId))
+		{
+			CollectMonsters.Add(mobId);
+			GameManager.Instance.checkAchieveMonsters();
+			GameManager.Instance.saveGameData();
+		}
+	}
 
-    cp = (int)row ["cp"];
-  }
+	public int totalRare()
+	{
+		int totalRare = 0;
+		foreach (CharacterModel member in PartyList)
+		{
+			totalRare += member.rare;
+		}
+		return totalRare;
+	}
 
-  public string getName () {
-    if (GameManager.Instance.isJapanese ()) {
-      return name;
-    }
-    return name_e;
-  }
-  
-  public string icon() {
-    return image + "_icon";
-  }
-}
+	public void clearDungeon(DungeonDataModel.DUNGEON_CLASS dClass)
+	{
+		// NormalDungeonIndex is the class after the highest cleared: clearing class 2 at index 2
+		// gives 3. Clearing a lower class again returns early, so progress never goes back.
+		if (NormalDungeonIndex > (int)dClass)
+		{
+			return;
+		}
+		NormalDungeonIndex = (int)dClass + 1;
+		GameManager.Instance.checkAchieveDungeons();
+	}
 
-public class SkillTable {
-  /// <summary>
-  /// Read from the int "type" column by cast, so members must keep their order. Inserting or
-  /// reordering members changes what existing rows mean.
-  /// </summary>
-  public enum SKILL_TYPE {
-    ATK,
-    ATK_ALL,
-    MAG,
-    MAG_ALL,
-    CURE,
-    CURE_ALL,
-    HP_CUT,
-    MP_CUT,
-    DESPERATE,
-    BLOOD,
-    SNEAK,
-    DEATH,
-    MYST_SWORD,
-    CHARGE,
-    COUNTER,
-    ESCAPE,
-    STEALTH,
-    SHOUT,
-    SHADOW,
-    MP_STEAL,
-    MP_DEAL,
-    ATK_UP,
-    DEF_UP,
-    MAG_UP,
-    SPD_UP,
-    FALL,
-    ABSORB,
-    QUICK_TIME,
-    RESUR,
-    RESUR_ALL,
-    LEAVE,
-    COVER,
-    DEFEND_ATTACK,
-  }
+	public void clearMirror(DungeonDataModel.DUNGEON_CLASS dClass)
+	{
+		switch (dClass)
+		{
+			case DungeonDataModel.DUNGEON_CLASS.ROOKIE:
+				// Each flag is set only once, so mirror achievements are checked only on the first
+				// clear of that class.
+				if (!IsClearedRookie)
+				{
+					IsClearedRookie = true;
+					GameManager.Instance.checkAchieveMirrors();
+				}
+				break;
+			case DungeonDataModel.DUNGEON_CLASS.BASIC:
+				if (!IsClearedBasic)
+				{
+					IsClearedBasic = true;
+					GameManager.Instance.checkAchieveMirrors();
+				}
+				break;
+			case DungeonDataModel.DUNGEON_CLASS.EXPERT:
+				if (!IsClearedExpert)
+				{
+					IsClearedExpert = true;
+					GameManager.Instance.checkAchieveMirrors();
+				}
+				break;
+			case DungeonDataModel.DUNGEON_CLASS.MASTER:
+				if (!IsClearedMaster)
+				{
+					IsClearedMaster = true;
+					GameManager.Instance.checkAchieveMirrors();
+				}
+				break;
+		}
+	}
 
-  public int id;
-  public GameDataModel.JOB_TYPE job;
-  public SKILL_TYPE type;
-  public string name;
-  public string detail;
-  public string detail_en;
-  public int point;
-  public int useMp;
-  public int need_stone;
-  public int need_level;
-  public string sound;
-  public string effect;
-  public bool isLoadError;
+	public void nextDailyJob()
+	{
+		// Cycles FIGHTER, SCOUT, MAGE, HEALER, then FIGHTER again; a value outside the enum also
+		// resets to FIGHTER.
+		switch (dailyJob)
+		{
+			case JOB_TYPE.FIGHTER:
+				dailyJob = JOB_TYPE.SCOUT;
+				break;
+			case JOB_TYPE.SCOUT:
+				dailyJob = JOB_TYPE.MAGE;
+				break;
+			case JOB_TYPE.MAGE:
+				dailyJob = JOB_TYPE.HEALER;
+				break;
+			case JOB_TYPE.HEALER:
+			default:
+				dailyJob = JOB_TYPE.FIGHTER;
+				break;
+		}
+		GameManager.Instance.saveGameData();
+	}
 
-  public SkillTable (DataRow row)
-  {
-    id = (int)row ["id"];
-    job = (GameDataModel.JOB_TYPE)(int)row ["job"];
-    type = (SKILL_TYPE)(int)row ["type"];
-    name = (string)row ["name"];
-    detail = (string)row ["detail"];
-    detail_en = (string)row ["detail_en"];
-    point = (int)row ["point"];
-    useMp = (int)row ["use_mp"];
-    need_stone = (int)row ["need_stone"];
-    need_level = (int)row ["need_level"];
-    sound = (string)row ["sound"];
-    effect = (string)row ["effect"];
-  }
+	public enum PLAYER_TYPE
+	{
+		MAN1,
+		WOMAN1,
+		MAN2,
+		WOMAN2,
+		MAN3,
+		WOMAN3,
+		MAN4,
+		WOMAN4
+	}
 
-  public string getDetail () {
-    if (GameManager.Instance.isJapanese ()) {
-      return detail;
-    }
-    return detail_en;
-  }
+	public string playerAnime()
+	{
+		return playerAnime(this.PlayerType);
+	}
 
-  /// <summary>
-  /// need_stone scaled by how the member's job relates to the skill's job.
-  /// </summary>
-  public int needCP (CharacterModel member) {
-    return this.needPointWithJob(need_stone, member);
-  }
-
-  public int needLv (CharacterModel member) {
-    return this.needPointWithJob(need_level, member);
-  }
-
-  /// <summary>
-  /// The same job costs 1×. Other jobs cost 4×, 4.5× or 5×, the same in both directions:
-  /// Fighter–Scout and Mage–Healer 4×, Fighter–Healer and Scout–Mage 4.5×, Fighter–Mage and
-  /// Scout–Healer 5×. The 4.5× case truncates, so a Healer needing a Fighter skill with point 3
-  /// gets 13. A job outside the four returns 0.
-  /// </summary>
-  int needPointWithJob(int point, CharacterModel member) {
-    switch (member.getTable().jobType) {
-      case GameDataModel.JOB_TYPE.FIGHTER :
-      switch (this.job) {
-        case GameDataModel.JOB_TYPE.FIGHTER :
-        return point;
-        case GameDataModel.JOB_TYPE.SCOUT :
-        return point * 4;
-        case GameDataModel.JOB_TYPE.MAGE :
-        return point * 5;
-        case GameDataModel.JOB_TYPE.HEALER :
-        return (int)(point * 4.5f);
-      }
-      break;
-      case GameDataModel.JOB_TYPE.SCOUT :
-      switch (this.job) {
-        case GameDataModel.JOB_TYPE.FIGHTER :
-        return point * 4;
-        case GameDataModel.JOB_TYPE.SCOUT :
-        return point;
-        case GameDataModel.JOB_TYPE.MAGE :
-        return (int)(point * 4.5f);
-        case GameDataModel.JOB_TYPE.HEALER :
-        return point * 5;
-      }
-      break;
-      case GameDataModel.JOB_TYPE.MAGE :
-      switch (this.job) {
-        case GameDataModel.JOB_TYPE.FIGHTER :
-        return point * 5;
-        case GameDataModel.JOB_TYPE.SCOUT :
-        return (int)(point * 4.5f);
-        case GameDataModel.JOB_TYPE.MAGE :
-        return point;
-        case GameDataModel.JOB_TYPE.HEALER :
-        return point * 4;
-      }
-      break;
-      case GameDataModel.JOB_TYPE.HEALER :
-      switch (this.job) {
-        case GameDataModel.JOB_TYPE.FIGHTER :
-        return (int)(point * 4.5f);
-        case GameDataModel.JOB_TYPE.SCOUT :
-        return point * 5;
-        case GameDataModel.JOB_TYPE.MAGE :
-        return point * 4;
-        case GameDataModel.JOB_TYPE.HEALER :
-        return point;
-      }
-      break;
-    }
-    return 0;
-  }
+	public static string playerAnime(PLAYER_TYPE type)
+	{
+		// Values outside the enum fall back to the woman4 path.
+		switch (type)
+		{
+			case PLAYER_TYPE.MAN1:
+				return "Anime/man1";
+			case PLAYER_TYPE.MAN2:
+				return "Anime/man2";
+			case PLAYER_TYPE.MAN3:
+				return "Anime/man3";
+			case PLAYER_TYPE.MAN4:
+				return "Anime/man4";
+			case PLAYER_TYPE.WOMAN1:
+				return "Anime/woman1";
+			case PLAYER_TYPE.WOMAN2:
+				return "Anime/woman2";
+			case PLAYER_TYPE.WOMAN3:
+				return "Anime/woman3";
+			case PLAYER_TYPE.WOMAN4:
+			default:
+				return "Anime/woman4";
+		}
+	}
 }
