@@ -519,12 +519,12 @@ public class BattleEnemy : MonoBehaviour {
 		BattleMember target = null;
 
 		while (target == null && targetList.Count > 0) {
-			BattleMember chara = targetList [Random.Range (0, targetList.Count)];
-			if (chara.chara == null || chara.chara.isDead ()) {
-				targetList.Remove (chara);
+			BattleMember candidate = targetList [Random.Range (0, targetList.Count)];
+			if (candidate.chara == null || candidate.chara.isDead ()) {
+				targetList.Remove (candidate);
 				continue;
 			}
-			target = chara;
+			target = candidate;
 		}
 
 		return target;

@@ -392,9 +392,7 @@ public class BattleMember : MonoBehaviour {
 			}
 		}
 
-		int charaListCount = charaList.Count;
-
-		if (charaListCount <= 0) {
+		if (charaList.Count <= 0) {
 			jobCell.initCellParameter (0, null, Common.getJobName(job), null, Common.getJobIcon(job), null);
 		} else {
 			jobCell.initCellParameter (0, null, Common.getJobName(job), null, Common.getJobIcon(job), delegate(ImageTextButtonListCell _cell) {
@@ -460,7 +458,7 @@ public class BattleMember : MonoBehaviour {
 		mpSlider.value = (float) chara.mp / chara.maxMp;
 	}
 
-	public void damageEffect(int damage, bool isCritical, UnityEngine.Events.UnityAction endAction) {
+	public void damageEffect(int damage, bool isCritical, UnityAction endAction) {
 		// 防御による軽減
 		if (damage > 0 && isDefend) {
 			damage /= 2;
@@ -533,19 +531,19 @@ public class BattleMember : MonoBehaviour {
 
 	public int Atk() {
 		// A live buff multiplies the stat by 1.2 and truncates: 50 gives 60, 7 gives 8.
-		if (chara.atkUpCountLeft > 0)		return (int)((float)chara.atk * 1.2f);
+		if (chara.atkUpCountLeft > 0)		return (int)(chara.atk * 1.2f);
 		return chara.atk;
 	}
 	public int Def() {
-		if (chara.defUpCountLeft > 0)		return (int)((float)chara.def * 1.2f);
+		if (chara.defUpCountLeft > 0)		return (int)(chara.def * 1.2f);
 		return chara.def;
 	}
 	public int Mag() {
-		if (chara.magUpCountLeft > 0)		return (int)((float)chara.mag * 1.2f);
+		if (chara.magUpCountLeft > 0)		return (int)(chara.mag * 1.2f);
 		return chara.mag;
 	}
 	public int Spd() {
-		if (chara.spdUpCountLeft > 0)		return (int)((float)chara.spd * 1.2f);
+		if (chara.spdUpCountLeft > 0)		return (int)(chara.spd * 1.2f);
 		return chara.spd;
 	}
 

@@ -45,7 +45,7 @@ public class BattleMessage : MonoBehaviour {
 	void onClickMessageArea() {
 		GameManager.Instance.DelayAction (0.1f, delegate() {
 			if (messageStr != null) {
-				MessageText.text += messageStr.Substring (0);
+				MessageText.text += messageStr;
 				messageStr = null;
 			}
 			if (messageEndAction != null) {

@@ -104,12 +104,12 @@ public class BattleScene : MonoBehaviour {
 	public void setAutoTarget(){
 		bool allDead = true;
 		bool targetDead = false;
-		foreach(BattleEnemy team in enemyList){
-			if(team.monster!=null && !team.monster.isDead())
+		foreach(BattleEnemy enemy in enemyList){
+			if(enemy.monster!=null && !enemy.monster.isDead())
 				allDead = false;
 			// Because && binds tighter than ||, this is true when nothing is selected, or when the
 			// selected enemy is this one and its monster is dead.
-			if(selectEnemy == null || selectEnemy == team && team.monster!=null && team.monster.isDead())
+			if(selectEnemy == null || selectEnemy == enemy && enemy.monster!=null && enemy.monster.isDead())
 				targetDead = true;
 		}
 		// While any enemy lives, only the target is moved to the first living enemy; the victory

@@ -153,8 +153,8 @@ public class SkillAction
     /// </summary>
     private static void skillAction(BattleMember member, SkillTable skill)
     {
-        // damage and isEffected are shared by every closure created below. isEffected makes the
-        // cost and turn end happen once even when several targets animate.
+        // isEffected is shared by every closure created below and makes the cost and turn end
+        // happen once even when several targets animate.
         int damage = 0;
         bool isEffected = false;
 
