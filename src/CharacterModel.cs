@@ -106,16 +106,16 @@ public class CharacterModel
     /// <summary>
     /// A duplicate id is only logged and nothing is saved.
     /// </summary>
-    public void addSkill(int id)
+    public void addSkill(int skillId)
     {
         // 重複追加は不可
-        if (skillIdList.Contains(id))
+        if (skillIdList.Contains(skillId))
         {
             Debug.Log("Add Skill Failed");
         }
         else
         {
-            skillIdList.Add(id);
+            skillIdList.Add(skillId);
             GameManager.Instance.nowData.saveMember(this);
         }
     }

@@ -29,8 +29,6 @@ public class GrowMemberView : MonoBehaviour {
 
 	private int growCount;
 
-	private int useCP;
-
 	private bool isEffect;
 
 	// Use this for initialization

@@ -458,8 +458,7 @@ public class GuildScene : MonoBehaviour
                 resultCharaList.Add(chara);
 
                 // レアアップ
-                var result = chara.upRare();
-                if (result)
+                if (chara.upRare())
                 {
                     // 成功
                     upRareList.Add(chara.rare);
@@ -642,10 +641,10 @@ public class GuildScene : MonoBehaviour
                                             null);
 
                 // The rarity-up icon animation runs only once the dialog is fully shown.
-                modalDialog.showedAction = new UnityAction(() =>
+                modalDialog.showedAction = () =>
                  {
                      memberDetail.upRareIcon();
-                 });
+                 };
 
                 GameManager.Instance.showDialog(modalDialog, () =>
                 {
@@ -733,8 +732,7 @@ public class GuildScene : MonoBehaviour
         // Random.Range with ints excludes the upper bound, so any index of the list can be picked.
         // An empty list would throw here, so every rarity, and every rarity within each daily job,
         // needs at least one character row.
-        int low = UnityEngine.Random.Range(0, rareIdList.Count);
-        return rareIdList[low];
+        return rareIdList[UnityEngine.Random.Range(0, rareIdList.Count)];
     }
 
     // 有償ガチャ
@@ -812,8 +810,7 @@ public class GuildScene : MonoBehaviour
             if ((int)row["baseRare"] == 1)
                 continue;
 
-            // An unowned character is counted as 5: the first contract plus four rarity ups,
-            // matching the ">= 4" cutoff in SummonablePayCharacters.
+            // An unowned character is counted as 5: the first contract plus four rarity ups.
             paidCount += 5;
         }
 
@@ -982,13 +979,13 @@ public class GuildScene : MonoBehaviour
 
         float listHeight = 0.0f;
         var obj = createJobListCell(listDialog, listHeight, GameDataModel.JOB_TYPE.FIGHTER);
-        listHeight += obj.gameObject.transform.GetComponent<RectTransform>().sizeDelta.y;
+        listHeight += obj.transform.GetComponent<RectTransform>().sizeDelta.y;
         obj = createJobListCell(listDialog, listHeight, GameDataModel.JOB_TYPE.SCOUT);
-        listHeight += obj.gameObject.transform.GetComponent<RectTransform>().sizeDelta.y;
+        listHeight += obj.transform.GetComponent<RectTransform>().sizeDelta.y;
         obj = createJobListCell(listDialog, listHeight, GameDataModel.JOB_TYPE.MAGE);
-        listHeight += obj.gameObject.transform.GetComponent<RectTransform>().sizeDelta.y;
+        listHeight += obj.transform.GetComponent<RectTransform>().sizeDelta.y;
         obj = createJobListCell(listDialog, listHeight, GameDataModel.JOB_TYPE.HEALER);
-        listHeight += obj.gameObject.transform.GetComponent<RectTransform>().sizeDelta.y;
+        listHeight += obj.transform.GetComponent<RectTransform>().sizeDelta.y;
 
         RectTransform listRect = listDialog.gameObject.transform as RectTransform;
         listRect.sizeDelta = new Vector3(listRect.sizeDelta.x, listHeight);

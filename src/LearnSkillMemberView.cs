@@ -113,8 +113,8 @@ public class LearnSkillMemberView : MonoBehaviour {
 
 
 		//各アイコンをDisabledにする
-		Sprite enableSprite = Resources.Load<Sprite>("Images/star_e");
-		Sprite disableSprite = Resources.Load<Sprite>("Images/star");
+		Sprite emptyStar = Resources.Load<Sprite>("Images/star_e");
+		Sprite filledStar = Resources.Load<Sprite>("Images/star");
 
 		foreach(Image star in rareIconList){
 			star.gameObject.SetActive(false);
@@ -130,9 +130,9 @@ public class LearnSkillMemberView : MonoBehaviour {
 			rareIconList[i].gameObject.SetActive(true);
 			
 			if((i-n) < rare){
-				rareIconList[i].sprite = disableSprite;
+				rareIconList[i].sprite = filledStar;
 			}else{
-				rareIconList[i].sprite = enableSprite;
+				rareIconList[i].sprite = emptyStar;
 			}
 		}
 

@@ -179,8 +179,8 @@ public class MemberDetailView : MonoBehaviour {
 
 		
 		//各アイコンをDisabledにする
-		Sprite enableSprite = Resources.Load<Sprite>("Images/star_e");
-		Sprite disableSprite = Resources.Load<Sprite>("Images/star");
+		Sprite emptyStar = Resources.Load<Sprite>("Images/star_e");
+		Sprite filledStar = Resources.Load<Sprite>("Images/star");
 
 		foreach(Image star in rareIconList){
 			star.gameObject.SetActive(false);
@@ -195,9 +195,9 @@ public class MemberDetailView : MonoBehaviour {
 			rareIconList[i].gameObject.SetActive(true);
 			
 			if((i-n) < rare){
-				rareIconList[i].sprite = disableSprite;
+				rareIconList[i].sprite = filledStar;
 			}else{
-				rareIconList[i].sprite = enableSprite;
+				rareIconList[i].sprite = emptyStar;
 			}
 		}
 		
@@ -220,19 +220,19 @@ public class MemberDetailView : MonoBehaviour {
 		// The slot of the newest star. For example, with maxRare 5 and rare 3, slot 1+3-1 = 3.
 		Image tickIcon = rareIconList[n+member.rare-1];
 
-		Sprite enableSprite = Resources.Load<Sprite>("Images/star_e");
-		Sprite disableSprite = Resources.Load<Sprite>("Images/star");
+		Sprite emptyStar = Resources.Load<Sprite>("Images/star_e");
+		Sprite filledStar = Resources.Load<Sprite>("Images/star");
 
 		GameManager.Instance.DelayAction(0.35f,()=>{
-			tickIcon.sprite = disableSprite;
+			tickIcon.sprite = filledStar;
 			GameManager.Instance.DelayAction(0.35f,()=>{
-				tickIcon.sprite = enableSprite;
+				tickIcon.sprite = emptyStar;
 				GameManager.Instance.DelayAction(0.35f,()=>{
-					tickIcon.sprite = disableSprite;
+					tickIcon.sprite = filledStar;
 					GameManager.Instance.DelayAction(0.35f,()=>{
-						tickIcon.sprite = enableSprite;
+						tickIcon.sprite = emptyStar;
 						GameManager.Instance.DelayAction(0.35f,()=>{
-							tickIcon.sprite = disableSprite;
+							tickIcon.sprite = filledStar;
 						});
 					});
 				});
