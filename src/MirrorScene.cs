@@ -162,14 +162,14 @@ public class MirrorScene : MonoBehaviour
             for (int index = 0; index < GameManager.Instance.nowData.MirrorDungeonList.Count; index++)
             {
                 DungeonDataModel tmpDungeon = GameManager.Instance.nowData.MirrorDungeonList[index];
-                string exr = string.Empty;
+                string detailText = string.Empty;
 
                 string limitText = string.Empty;
                 if (GameManager.Instance.isJapanese())
                 {
                     // A limit of 4 or more is shown as no limit. Below that, the same value is
                     // checked against the party size further down.
-                    if(tmpDungeon.mirrorLimit >= 4)
+                    if(tmpDungeon.mirrorLimit >= GameManager.PARTY_MAX)
                     {
                         limitText = "制限なし";
                     }
@@ -178,11 +178,11 @@ public class MirrorScene : MonoBehaviour
                         limitText = tmpDungeon.mirrorLimit + "人まで";
                     }
 
-                    exr = "  推奨Lv：" + tmpDungeon.startMonsterLevel + "↑\n  PT制限：" + limitText + "\n  討伐報酬：チケット" + tmpDungeon.clearMirrorReward() + "枚";
+                    detailText = "  推奨Lv：" + tmpDungeon.startMonsterLevel + "↑\n  PT制限：" + limitText + "\n  討伐報酬：チケット" + tmpDungeon.clearMirrorReward() + "枚";
                 }
                 else
                 {
-                    if (tmpDungeon.mirrorLimit >= 4)
+                    if (tmpDungeon.mirrorLimit >= GameManager.PARTY_MAX)
                     {
                         limitText = "No Limit";
                     }
@@ -191,7 +191,7 @@ public class MirrorScene : MonoBehaviour
                         limitText = tmpDungeon.mirrorLimit + " Members";
                     }
 
-                    exr = "      Lv：" + tmpDungeon.startMonsterLevel + "↑\nPT Limit：" + limitText + "\n  Reward：" + tmpDungeon.clearMirrorReward() + " tickets";
+                    detailText = "      Lv：" + tmpDungeon.startMonsterLevel + "↑\nPT Limit：" + limitText + "\n  Reward：" + tmpDungeon.clearMirrorReward() + " tickets";
                 }
                 ImageTextButtonListCell imageTextButtonListCell = listDialog.addImageTextButtonListCell(buttonY);
                 // Being cleared is checked before the party limit, so a cleared dungeon shows the
@@ -199,16 +199,16 @@ public class MirrorScene : MonoBehaviour
                 // cell with no action.
                 if (tmpDungeon.IsCleared)
                 {
-                    imageTextButtonListCell.initCellParameter(index, tmpDungeon.getClassName(), exr, LocalizeManager.Instance.Get("本日分討伐済"), "2DFantasyArt/item/mirror_" + (index + 1), null);
+                    imageTextButtonListCell.initCellParameter(index, tmpDungeon.getClassName(), detailText, LocalizeManager.Instance.Get("本日分討伐済"), "2DFantasyArt/item/mirror_" + (index + 1), null);
                 }
                 else if(GameManager.Instance.nowData.PartyList.Count > tmpDungeon.mirrorLimit)
                 {
                     // 制限人数を超えるなら
-                    imageTextButtonListCell.initCellParameter(index, tmpDungeon.getClassName(), exr, LocalizeManager.Instance.Get("人数超過"), "2DFantasyArt/item/mirror_" + (index + 1), null);
+                    imageTextButtonListCell.initCellParameter(index, tmpDungeon.getClassName(), detailText, LocalizeManager.Instance.Get("人数超過"), "2DFantasyArt/item/mirror_" + (index + 1), null);
                 }
                 else
                 {
-                    imageTextButtonListCell.initCellParameter(index, tmpDungeon.getClassName(), exr, string.Empty, "2DFantasyArt/item/mirror_" + (index + 1), (ImageTextButtonListCell _cell) => {
+                    imageTextButtonListCell.initCellParameter(index, tmpDungeon.getClassName(), detailText, string.Empty, "2DFantasyArt/item/mirror_" + (index + 1), (ImageTextButtonListCell _cell) => {
                         GameManager.Instance.disShowDialog(() => {
                             // The dungeon is looked up by the cell id when it is clicked, so the
                             // id must stay equal to the list index.

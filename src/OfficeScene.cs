@@ -49,7 +49,7 @@ public class OfficeScene : MonoBehaviour {
 		// サーバーから得られた時刻を使用して整合性を確認
 		//----------------------------------------------------------------
 		GameManager.Instance.getUTCDateTime (
-			new UnityAction<DateTime?> ( (DateTime? dateTime ) => {
+			(DateTime? dateTime ) => {
 				// No server time means no refill; the gift button keeps the state set earlier in
 				// Start.
 				if (!dateTime.HasValue) {
@@ -70,7 +70,7 @@ public class OfficeScene : MonoBehaviour {
 				// Refreshes the gift button after a possible refill, since setGiftBtn in Start ran
 				// with the count from before it.
 				setGiftBtn ();
-			})
+			}
 		);
 	}
 
@@ -269,8 +269,8 @@ public class OfficeScene : MonoBehaviour {
 				"モンスター全討伐",
 				(TextButtonListCell _cell) => {
 					// Collects mob ids 1 through 101 inclusive.
-					for ( int mm = 1; mm < 102; mm++ ) {
-						GameManager.Instance.nowData.collectMob ( mm );
+					for ( int mobId = 1; mobId < 102; mobId++ ) {
+						GameManager.Instance.nowData.collectMob ( mobId );
 					}
 				},
 				false
@@ -1083,9 +1083,9 @@ public class OfficeScene : MonoBehaviour {
 		foreach (DataRow row in table.Rows ) {
 			// Monster row type 1 is listed as a boss and type 0 as a normal monster; rows with any
 			// other type appear in neither list.
-			if ( isBoss && (int)row["type"] == 1 ) {
+			if ( isBoss && (int)row["type"] == (int)MonsterTable.TYPE.BOSS ) {
 				list.Add ( new MonsterTable ( row ));
-			} else if ( !isBoss && (int)row["type"] == 0 ) {
+			} else if ( !isBoss && (int)row["type"] == (int)MonsterTable.TYPE.NORMAL ) {
 				list.Add ( new MonsterTable ( row ));
 			}
 		}

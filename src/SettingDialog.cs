@@ -16,8 +16,6 @@ public class SettingDialog : MonoBehaviour {
   public Button leftBtn;
   public Button rightBtn;
 
-  static UnityAction<bool> pi;
-
   void Start () {
   }
   void Update () {
