@@ -205,9 +205,6 @@ public static class Scenes {
 		return newCanvas("FadeCanvas", null).AddComponent<FadeImage>();
 	}
 
-	/// <summary>
-	/// A row of 9 stars (up to 8 rarities, shifted one slot when fewer).
-	/// </summary>
 	//---------------------------------------------------
 	// 事務所のダイアログ
 	//---------------------------------------------------

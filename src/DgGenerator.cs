@@ -115,7 +115,7 @@ public class DgGenerator : MonoBehaviour {
 		return list[Random.Range(0, list.Count)];
 	}
 
-	//	隣(x±1, y±1)のどれか。pickSpotの条件によりどれも空いている床
+	// 上下左右の隣 (x±1 か y±1) のどれか。pickSpotの条件によりどれも空いている床
 	private MapTokenModel besideSpot(List<MapTokenModel> map, MapTokenModel spot){
 		int[] dx = {1, -1, 0, 0};
 		int[] dy = {0, 0, 1, -1};

@@ -265,9 +265,9 @@ public class DungeonDataModel {
         // values. At 32 or more steps the roll range is empty and returns 1000, so every move
         // encounters.
         if (ec >= 1000) ec = 1000;
-        int enCountranMax = UnityEngine.Random.Range(ec,1000);
+        int encounterRoll = UnityEngine.Random.Range(ec,1000);
         // An active stealth count suppresses every encounter, whatever the roll.
-        if (GameManager.Instance.StealthCnt > 0 || enCountranMax < 985)
+        if (GameManager.Instance.StealthCnt > 0 || encounterRoll < 985)
         {
             //遭遇しない
             return false;
@@ -277,10 +277,9 @@ public class DungeonDataModel {
         if (this.dClass == DUNGEON_CLASS.RANK_XYZ)
         {
             //モンスター抽選
-            List<MonsterModel> interest = new List<MonsterModel>();
-            MonsterModel mons = SQLiteManager.Instance.getMonsterList(this.startMonsterLevel, this.NowFloor)[0];
-            interest.Add(mons);
-            GameManager.Instance.NowDungeon.MonsterList = interest;
+            List<MonsterModel> monsters = new List<MonsterModel>();
+            monsters.Add(SQLiteManager.Instance.getMonsterList(this.startMonsterLevel, this.NowFloor)[0]);
+            GameManager.Instance.NowDungeon.MonsterList = monsters;
         } else {
             //モンスター抽選
             GameManager.Instance.NowDungeon.MonsterList = SQLiteManager.Instance.getMonsterList(this.startMonsterLevel, this.NowFloor);

@@ -195,10 +195,10 @@ public class DungeonScene : MonoBehaviour {
 			player.touchingMoveDirectionBtn = PlayCharacter.MOVE_DIRECTION.LEFT_D;
 		}
 		// After a press, the same button waits for release, which stops the movement.
-		AddEvent (trig, EventTriggerType.PointerUp, OnPointerDownUp);
+		AddEvent (trig, EventTriggerType.PointerUp, OnPointerUp);
 	}
 
-	private void OnPointerDownUp(EventTrigger trig){
+	private void OnPointerUp(EventTrigger trig){
 		if (isTransfering)
 			return;
 		player.touchingMoveDirectionBtn = PlayCharacter.MOVE_DIRECTION.NONE;

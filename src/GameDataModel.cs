@@ -98,9 +98,9 @@ public class GameDataModel
 
 	public void saveMember(CharacterModel newChara)
 	{
-		// isNew becomes true when a member with the same id was found and replaced. Only when none
-		// matched is the character appended and character achievements checked.
-		bool isNew = false;
+		// Only when no member with the same id was replaced is the character appended and
+		// character achievements checked.
+		bool replaced = false;
 		for (int i = 0; i < MemberList.Count; i++)
 		{
 			CharacterModel chara = MemberList[i];
@@ -108,11 +108,11 @@ public class GameDataModel
 			if (chara.id == newChara.id)
 			{
 				MemberList[i] = newChara;
-				isNew = true;
+				replaced = true;
 				break;
 			}
 		}
-		if (!isNew)
+		if (!replaced)
         {
 			MemberList.Add(newChara);
 			GameManager.Instance.checkAchieveCharacters();

@@ -211,8 +211,7 @@ public class GameManager : MonoBehaviour {
         {
             setLanguageSetting();
         }
-        int rtn = dataLoad<int>("LanguageSetting");
-        if(rtn == 0)
+        if(dataLoad<int>("LanguageSetting") == 0)
         {
             return true;
         }
@@ -452,8 +451,7 @@ public class GameManager : MonoBehaviour {
 
     public CharacterModel getCharacter(int id)
     {
-        List<CharacterModel> charaList = nowData.members();
-        foreach (CharacterModel p in charaList)
+        foreach (CharacterModel p in nowData.members())
         {
             if (p.id == id)
             {

@@ -62,7 +62,7 @@ public class LocalizeManager : MonoBehaviour
     {
         sDictionary.Clear();
 
-        TextAsset scriptFile = Resources.Load<TextAsset>("Text/english"); ;
+        TextAsset scriptFile = Resources.Load<TextAsset>("Text/english");
 
         StringReader reader = new StringReader(scriptFile.text);
         // Peek returns -1 only at end of text, so the last line is read even without a trailing
@@ -70,12 +70,12 @@ public class LocalizeManager : MonoBehaviour
         while (reader.Peek() > -1)
         {
             string line = reader.ReadLine();
-            string[] ppp = line.Split('|');
+            string[] parts = line.Split('|');
             // A literal backslash-n in the file becomes a real newline on both sides, so keys
             // match text that contains line breaks. Dictionary.Add throws on a repeated key.
-            sDictionary.Add(ppp[0].Replace("\\n", "\n"), ppp[1].Replace("\\n", "\n"));
-            Debug.Log(ppp[0].Replace("\\n", "\n"));
-            Debug.Log(ppp[1].Replace("\\n", "\n"));
+            sDictionary.Add(parts[0].Replace("\\n", "\n"), parts[1].Replace("\\n", "\n"));
+            Debug.Log(parts[0].Replace("\\n", "\n"));
+            Debug.Log(parts[1].Replace("\\n", "\n"));
         }
     }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Runtime.Serialization.Formatters;
 
 /// <summary>
 /// One row of the "character" table. Base stats are derived from job and baseRare, not read from
@@ -54,7 +53,7 @@ public class CharacterTable
     case GameDataModel.JOB_TYPE.FIGHTER:
       this.dHp = 400 + 10 * baseRare;
       this.dMp = 10 + baseRare;
-      this.dAtk = 45 + baseRare;;
+      this.dAtk = 45 + baseRare;
       this.dDef = 45 + baseRare;
       this.dMag = 15 + baseRare;
       this.dSpd = 30 + baseRare;
@@ -62,7 +61,7 @@ public class CharacterTable
     case GameDataModel.JOB_TYPE.SCOUT:
       this.dHp = 300 + 10 * baseRare;
       this.dMp = 20 + baseRare;
-      this.dAtk = 30 + baseRare;;
+      this.dAtk = 30 + baseRare;
       this.dDef = 35 + baseRare;
       this.dMag = 20 + baseRare;
       this.dSpd = 45 + baseRare;
@@ -70,7 +69,7 @@ public class CharacterTable
     case GameDataModel.JOB_TYPE.MAGE:
       this.dHp = 250 + 10 * baseRare;
       this.dMp = 45 + baseRare;
-      this.dAtk = 20 + baseRare;;
+      this.dAtk = 20 + baseRare;
       this.dDef = 25 + baseRare;
       this.dMag = 45 + baseRare;
       this.dSpd = 25 + baseRare;
@@ -78,7 +77,7 @@ public class CharacterTable
     case GameDataModel.JOB_TYPE.HEALER:
       this.dHp = 300 + 10 * baseRare;
       this.dMp = 40 + baseRare;
-      this.dAtk = 25 + baseRare;;
+      this.dAtk = 25 + baseRare;
       this.dDef = 30 + baseRare;
       this.dMag = 35 + baseRare;
       this.dSpd = 30 + baseRare;

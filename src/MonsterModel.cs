@@ -56,8 +56,7 @@ public class MonsterModel
 
 	public bool isBoss()
 	{
-		MonsterTable table = getTable();
-		return table.type == MonsterTable.TYPE.BOSS;
+		return getTable().type == MonsterTable.TYPE.BOSS;
 	}
 
 	/// <summary>
@@ -73,11 +72,11 @@ public class MonsterModel
 
 	public int maxHP()
 	{
-		int addHp = getTable().hp;
+		int maxHp = getTable().hp;
 		if (isBossFollower)
 		{
-			addHp *= 3;
+			maxHp *= 3;
 		}
-		return addHp;
+		return maxHp;
 	}
 }

@@ -124,7 +124,7 @@ public class NormalDungeonScene : MonoBehaviour
         {
             // Caps the list at indices 0–15, which is 16 entries, even when the stored index is
             // higher.
-            if (index > 15)
+            if (index > (int)DungeonDataModel.DUNGEON_CLASS.RANK_XYZ)
             {
                 break;
             }
@@ -136,8 +136,7 @@ public class NormalDungeonScene : MonoBehaviour
                 GameManager.Instance.disShowDialog(() => {
                     // A fresh model is built from the cell id at click time, so nothing is shared
                     // with the displayed entry.
-                    var dungeonData = new DungeonDataModel((DungeonDataModel.DUNGEON_CLASS)_cell.id);
-                    GameManager.Instance.NowDungeon = dungeonData;
+                    GameManager.Instance.NowDungeon = new DungeonDataModel((DungeonDataModel.DUNGEON_CLASS)_cell.id);
                     // A new run always starts on floor 1.
                     GameManager.Instance.NowDungeon.NowFloor = 1; // 現在の階数を初期化
                     // The stealth count is reset and saved before the scene changes, so the first

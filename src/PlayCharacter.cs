@@ -475,7 +475,7 @@ public class PlayCharacter : MonoBehaviour
 
 		listDialog.clearListDialog();
 		float listHeight = 0.0f;
-		for(int i = 0; i < 4; i++) {
+		for(int i = 0; i < GameManager.PARTY_MAX; i++) {
 			if(GameManager.Instance.nowData.PartyList.Count > i) {
 				ImageTextButtonListCell cell = listDialog.addImageTextButtonListCell(listHeight);
 				CharacterModel partyMember = GameManager.Instance.nowData.PartyList[i];
@@ -491,8 +491,7 @@ public class PlayCharacter : MonoBehaviour
 						{
 							// Looks the member up again by slot index when the cell is tapped, so
 							// it uses the current party list.
-							CharacterModel _partyMember = GameManager.Instance.nowData.PartyList[_cell.id];
-							this.showJobList(_partyMember);
+							this.showJobList(GameManager.Instance.nowData.PartyList[_cell.id]);
 						});
 					});
 				listHeight += cell.gameObject.transform.GetComponent<RectTransform>().sizeDelta.y;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Collections.Generic;
 
 /// <summary>
 /// The project's prefabs, built in code by path (handed to Resources.prefabs by the host).
@@ -60,10 +61,10 @@ public static class PrefabTable {
 		return btn.transform.GetChild(0).GetComponent<Text>();
 	}
 
-	// 9つの星 (レア度)
-	public static System.Collections.Generic.List<Image> stars(string name, GameObject parent){
+	// 9つの星 (レア度): 8つまで、それより少なければ1つずらして並べる
+	public static List<Image> stars(string name, GameObject parent){
 		GameObject row = node(name, parent);
-		System.Collections.Generic.List<Image> list = new System.Collections.Generic.List<Image>();
+		List<Image> list = new List<Image>();
 		for(int i = 0; i < 9; i++){
 			list.Add(image("Star" + (i + 1), row));
 		}
@@ -200,14 +201,13 @@ public static class PrefabTable {
 	static GameObject imageTextButtonListCell(){
 		GameObject root = cellNode("ImageTextButtonListCell", 120);
 		ImageTextButtonListCell cell = root.AddComponent<ImageTextButtonListCell>();
-		Button btn = root.GetComponent<Button>();
 
 		cell.image = image("Image", root);
 		size(cell.image.gameObject, 100, 100);
 		cell.title = text("Title", root);
 		cell.detail = hyphenation("Detail", root);
 		cell.detail2 = text("Detail2", root);
-		cell.cellBtn = btn;
+		cell.cellBtn = root.GetComponent<Button>();
 		return root;
 	}
 
@@ -223,10 +223,9 @@ public static class PrefabTable {
 	static GameObject textButtonListCell(){
 		GameObject root = cellNode("TextButtonListCell", 90);
 		TextButtonListCell cell = root.AddComponent<TextButtonListCell>();
-		Button btn = root.GetComponent<Button>();
 
 		cell.detail = hyphenation("Detail", root);
-		cell.cellBtn = btn;
+		cell.cellBtn = root.GetComponent<Button>();
 		return root;
 	}
 

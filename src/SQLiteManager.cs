@@ -76,8 +76,7 @@ public class SQLiteManager : MonoBehaviour
                 return null;
         }
         SqliteDatabase sql = new SqliteDatabase(DB_NAME);
-        DataTable result = sql.ExecuteQuery("select * from " + tableName + " order by id asc");
-        return result;
+        return sql.ExecuteQuery("select * from " + tableName + " order by id asc");
     }
 
 
@@ -135,7 +134,7 @@ public class SQLiteManager : MonoBehaviour
         foreach (DataRow row in table.Rows)
         {
 			// A type of 0 is a normal monster; any other value goes to the boss list.
-			if ((int)row ["type"] == 0) {
+			if ((int)row ["type"] == (int)MonsterTable.TYPE.NORMAL) {
 				monsterDataList.Add (new MonsterTable (row));
 			} else {
 				bossDataList.Add (new MonsterTable (row));
@@ -155,17 +154,17 @@ public class SQLiteManager : MonoBehaviour
 		Debug.Log (min + "," + max);
 
 		//  レベル範囲内の敵を抽出
-		List<MonsterTable> monsterDataList = new List<MonsterTable> ();
+		List<MonsterTable> inRangeMonsters = new List<MonsterTable> ();
 		foreach (MonsterTable m in this.monsterDataList) {
 			if (min <= m.level && m.level <= max) {
-				monsterDataList.Add (m);
+				inRangeMonsters.Add (m);
 			}
 		}
 
 		List<MonsterModel> list = new List<MonsterModel>();
-		if (monsterDataList.Count > 0) {
+		if (inRangeMonsters.Count > 0) {
 			for (var i=0; i<=rand; i++) {
-				list.Add (new MonsterModel (i,monsterDataList [UnityEngine.Random.Range (0, monsterDataList.Count)], false));
+				list.Add (new MonsterModel (i,inRangeMonsters [UnityEngine.Random.Range (0, inRangeMonsters.Count)], false));
 			}
 		}
 
@@ -215,23 +214,23 @@ public class SQLiteManager : MonoBehaviour
 		}
 
 		//  レベル範囲内の敵を抽出
-		List<MonsterTable> monsterDataList = new List<MonsterTable> ();
+		List<MonsterTable> inRangeMonsters = new List<MonsterTable> ();
 		foreach (MonsterTable m in this.monsterDataList) {
 			if (min <= m.level && m.level <= max) {
-				monsterDataList.Add (m);
+				inRangeMonsters.Add (m);
 			}
 		}
-		bool pass = true;
+		bool isBossFollower = true;
 		// The third MonsterModel argument is false in RANK_XYZ dungeons and true elsewhere.
 		if (GameManager.Instance.NowDungeon.dClass == DungeonDataModel.DUNGEON_CLASS.RANK_XYZ)
-			pass = false;
+			isBossFollower = false;
 
-		if (monsterDataList.Count <= 0) {
-			list.Add (new MonsterModel(1,this.monsterDataList [UnityEngine.Random.Range (this.monsterDataList.Count -5, this.monsterDataList.Count)], pass));
-			list.Add (new MonsterModel(2,this.monsterDataList [UnityEngine.Random.Range (this.monsterDataList.Count -5, this.monsterDataList.Count)], pass));
+		if (inRangeMonsters.Count <= 0) {
+			list.Add (new MonsterModel(1,this.monsterDataList [UnityEngine.Random.Range (this.monsterDataList.Count -5, this.monsterDataList.Count)], isBossFollower));
+			list.Add (new MonsterModel(2,this.monsterDataList [UnityEngine.Random.Range (this.monsterDataList.Count -5, this.monsterDataList.Count)], isBossFollower));
 		} else {
-			list.Add (new MonsterModel (1,monsterDataList [UnityEngine.Random.Range (0, monsterDataList.Count)], pass));
-			list.Add (new MonsterModel (2,monsterDataList [UnityEngine.Random.Range (0, monsterDataList.Count)], pass));
+			list.Add (new MonsterModel (1,inRangeMonsters [UnityEngine.Random.Range (0, inRangeMonsters.Count)], isBossFollower));
+			list.Add (new MonsterModel (2,inRangeMonsters [UnityEngine.Random.Range (0, inRangeMonsters.Count)], isBossFollower));
 		}
 
 		return list;
