@@ -6,7 +6,7 @@ using Xunit;
 using JOB = GameDataModel.JOB_TYPE;
 
 /// <summary>
-/// Jobs 8-11 of DESIGN.md: summons (with tickets and paid, issue 8), training, party setup and
+/// Summons (with tickets and paid), training, party setup and
 /// entering a normal dungeon, played through the Guild and the dungeon entrance.
 /// </summary>
 public class GuildJobTests : JobTest
@@ -168,7 +168,7 @@ public class GuildJobTests : JobTest
 	}
 
 	/// <summary>
-	/// Issue 8: a paid summon answered unpaid shows the error and changes nothing; paid, it
+	/// A paid summon answered unpaid shows the error and changes nothing; paid, it
 	/// summons and consumes the product; paid and not consumed (the game quit during the
 	/// animation), it is offered again after a restart and completes. Draws follow the odds shown.
 	/// </summary>

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 2-7: what the office's settings, Google Play, credits, catalogue and gift entries do, and
+/// What the office's settings, Google Play, credits, catalogue and gift entries do, and
 /// moving between the scenes.
 /// </summary>
 public class OfficeJobTests : JobTest

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 5: every resource that the scripts and the game data load, other than sprites (art that
+/// Every resource that the scripts and the game data load, other than sprites (art that
 /// stays missing), resolves to a working object.
 /// </summary>
 public class PrefabTests : RuleTestBase

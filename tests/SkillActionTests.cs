@@ -2,7 +2,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// SkillAction in a real battle, driven through the battle scene (issue 11).
+/// SkillAction in a real battle, driven through the battle scene.
 /// </summary>
 public class SkillActionTests : DungeonJobTest
 {
