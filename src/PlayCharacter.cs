@@ -200,29 +200,29 @@ public class PlayCharacter : MonoBehaviour
 
 			float x = 0.0f;
 			float y = 0.0f;
-			// One tile on the diagonal grid is 0.5 across and MOVE_SEC (0.25) up or down. Dividing
+			// One tile on the diagonal grid is 0.5 across and 0.25 up or down. Dividing
 			// by MOVE_SEC below gives speeds of 2 and 1 units per second, so every step takes
 			// MOVE_SEC seconds.
 			switch (direction)
 			{
 				case MOVE_DIRECTION.RIGHT_D:
 					x = 0.5f;
-					y = -MOVE_SEC;
+					y = -0.25f;
 					break;
 
 				case MOVE_DIRECTION.RIGHT_U:
 					x = 0.5f;
-					y = MOVE_SEC;
+					y = 0.25f;
 					break;
 
 				case MOVE_DIRECTION.LEFT_D:
 					x = -0.5f;
-					y = -MOVE_SEC;
+					y = -0.25f;
 					break;
 
 				case MOVE_DIRECTION.LEFT_U:
 					x = -0.5f;
-					y = MOVE_SEC;
+					y = 0.25f;
 					break;
 			}
 
