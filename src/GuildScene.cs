@@ -810,7 +810,8 @@ public class GuildScene : MonoBehaviour
             if ((int)row["baseRare"] == 1)
                 continue;
 
-            // An unowned character is counted as 5: the first contract plus four rarity ups.
+            // An unowned character is counted as 5: the first contract plus four rarity ups,
+            // matching the ">= 4" cutoff in SummonablePayCharacters.
             paidCount += 5;
         }
 
